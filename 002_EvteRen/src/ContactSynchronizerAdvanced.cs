@@ -1,7 +1,7 @@
 namespace EvteRen
 {
-	using GM.Common;
-	using GM.Common.Locale;
+	using VALRABEX.Common;
+	using VALRABEX.Common.Locale;
 	using System;
 	using System.Drawing;
 	using System.Windows.Forms;

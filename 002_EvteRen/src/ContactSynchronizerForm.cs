@@ -6,14 +6,14 @@ using System.Collections;
 using System.Windows.Forms;
 using System.Reflection;
 
-using GM.Common;
+using VALRABEX.Common;
 using VALRABEX.B.Sugar;
 using VALRABEX.AddIn;
-using AddInImpl = VALRABEX.AddIn.AddInUtils.AddInImpl;
+using static VALRABEX.AddIn.AddInUtils;
 using VALRABEX.AddIn.Sugar.Office;
 using VALRABEX.AddIn.Sugar.Office.Sync;
-using GM.Common.Model;
-using GM.Common.Sync;
+using VALRABEX.Common.Model;
+using VALRABEX.Common.Sync;
 
 namespace EvteRen
 {
@@ -72,7 +72,7 @@ namespace EvteRen
             InitializeComponent();
 
             // Localization needs the controls, so it must follow InitializeComponent.
-            GM.Common.Locale.Loc.Localize(this, this.GetType().Name);
+            VALRABEX.Common.Locale.Loc.Localize(this, this.GetType().Name);
         }
         #region Intercept unhandled errors
 
@@ -507,7 +507,7 @@ namespace EvteRen
         static int Main(String[] args)
         {
             // The culture is set first so that localized strings read later use it.
-            GM.Common.ResMgr.SetCulture();
+            VALRABEX.Common.ResMgr.SetCulture();
             // Init must run before anything reads SugarSettings. The SugarSettings property casts
             // ToolContext.CrmOptions and yields null if it is not a SugarSettings.
             SugarOfficeContext officeContext = new SugarOfficeContext(); officeContext.Init(); //To get Sugar specific options
@@ -549,8 +549,8 @@ namespace EvteRen
         }
         private static String PrintUsage()
         {
-            String sugarName = GM.Common.Locale.ml.ml_string("SugarCRM", "SugarCRM");
-            String myCompanyName = GM.Common.Locale.ml.ml_string("LorroRiaCompanyName", "LorroRia");
+            String sugarName = VALRABEX.Common.Locale.ml.ml_string("SugarCRM", "SugarCRM");
+            String myCompanyName = VALRABEX.Common.Locale.ml.ml_string("LorroRiaCompanyName", "LorroRia");
             String usage = @"
 	" + myCompanyName + @" " + sugarName + @"<-->Outlook Synchronizer.
 	" + myCompanyName + @" @ 2006-2009.
@@ -657,8 +657,8 @@ EvteRen.exe -dir:o2s -module:Meetings -s:synchSugarSkipCategories=Private -s:for
                     OutlookAdapter outlookAdapter = new OutlookAdapter();
                     SugarAdapter sugarAdapter = new SugarAdapter(ToolContext);
 
-                    outlookAdapter._OnStatus += new GM.Common.Sync.SynchAdapter.StatusEvent(SetConsoleStatus);
-                    sugarAdapter._OnStatus += new GM.Common.Sync.SynchAdapter.StatusEvent(SetConsoleStatus);
+                    outlookAdapter._OnStatus += new VALRABEX.Common.Sync.SynchAdapter.StatusEvent(SetConsoleStatus);
+                    sugarAdapter._OnStatus += new VALRABEX.Common.Sync.SynchAdapter.StatusEvent(SetConsoleStatus);
 
                     // Direction is matched case-insensitively. The module name is passed to Synch
                     // exactly as typed.
@@ -761,7 +761,7 @@ EvteRen.exe -dir:o2s -module:Meetings -s:synchSugarSkipCategories=Private -s:for
             SetStatus("Connecting to Outlook...");
             OutlookAdapter outlookAdapter = new OutlookAdapter();
 
-            SetStatus("Connecting to " + GM.Common.Locale.ml.ml_string("SugarCRM", "SugarCRM") + "...");
+            SetStatus("Connecting to " + VALRABEX.Common.Locale.ml.ml_string("SugarCRM", "SugarCRM") + "...");
             // Outlook errors are checked only after the status already says it is connecting to
             // the CRM. Finish is still called on this early return.
             if (outlookAdapter.HasErrors)
@@ -772,8 +772,8 @@ EvteRen.exe -dir:o2s -module:Meetings -s:synchSugarSkipCategories=Private -s:for
             }
             SugarAdapter sugarAdapter = new SugarAdapter(AddInImpl.ToolContext);
 
-            outlookAdapter._OnStatus += new GM.Common.Sync.SynchAdapter.StatusEvent(SetStatus);
-            sugarAdapter._OnStatus += new GM.Common.Sync.SynchAdapter.StatusEvent(SetStatus);
+            outlookAdapter._OnStatus += new VALRABEX.Common.Sync.SynchAdapter.StatusEvent(SetStatus);
+            sugarAdapter._OnStatus += new VALRABEX.Common.Sync.SynchAdapter.StatusEvent(SetStatus);
 
             Synchronizer synchronizer = new Synchronizer(RepositoryInfo.Get("Outlook"), outlookAdapter
                 , RepositoryInfo.Get("Sugar"), sugarAdapter);
@@ -798,7 +798,7 @@ EvteRen.exe -dir:o2s -module:Meetings -s:synchSugarSkipCategories=Private -s:for
             SetStatus("Connecting to Outlook...");
             OutlookAdapter outlookAdapter = new OutlookAdapter();
 
-            SetStatus("Connecting to " + GM.Common.Locale.ml.ml_string("SugarCRM", "SugarCRM") + "...");
+            SetStatus("Connecting to " + VALRABEX.Common.Locale.ml.ml_string("SugarCRM", "SugarCRM") + "...");
             if (outlookAdapter.HasErrors)
             {
                 SetStatus(outlookAdapter.ErrorText);
@@ -807,8 +807,8 @@ EvteRen.exe -dir:o2s -module:Meetings -s:synchSugarSkipCategories=Private -s:for
             }
             SugarAdapter sugarAdapter = new SugarAdapter(AddInImpl.ToolContext);
 
-            outlookAdapter._OnStatus += new GM.Common.Sync.SynchAdapter.StatusEvent(SetStatus);
-            sugarAdapter._OnStatus += new GM.Common.Sync.SynchAdapter.StatusEvent(SetStatus);
+            outlookAdapter._OnStatus += new VALRABEX.Common.Sync.SynchAdapter.StatusEvent(SetStatus);
+            sugarAdapter._OnStatus += new VALRABEX.Common.Sync.SynchAdapter.StatusEvent(SetStatus);
 
             Synchronizer synchronizer = new Synchronizer(RepositoryInfo.Get("Sugar"), sugarAdapter
                 , RepositoryInfo.Get("Outlook"), outlookAdapter);
@@ -821,7 +821,7 @@ EvteRen.exe -dir:o2s -module:Meetings -s:synchSugarSkipCategories=Private -s:for
         {
             // A direction button is enabled only when a conversion rule exists for that module and
             // direction key, "Outlook2Sugar" or "Sugar2Outlook".
-            GM.Common.Sync.ConversionInfo info = GM.Common.Sync.ConversionInfo.Init(ToolContext);
+            VALRABEX.Common.Sync.ConversionInfo info = VALRABEX.Common.Sync.ConversionInfo.Init(ToolContext);
             buttonSynchContactsOutlook2Sugar.Enabled = !(info["Contacts", "Outlook2Sugar"] == null);
             buttonSynchContactsSugar2Outlook.Enabled = !(info["Contacts", "Sugar2Outlook"] == null);
 

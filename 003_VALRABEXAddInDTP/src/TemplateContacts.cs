@@ -102,7 +102,7 @@ namespace VALRABEX.AddIn.DTP
 			this.sugarItemSelector.SingleSelection = true;
 			this.sugarItemSelector.Size = new System.Drawing.Size(496, 480);
 			this.sugarItemSelector.TabIndex = 0;
-			this.sugarItemSelector.SelectionChanged += new VALRABEX.AddIn.Sugar.CrmItemSelector.SelectionChangedEvent(this.sugarItemSelector_SelectionChanged);
+			this.sugarItemSelector.SelectionChanged += new VALRABEX.AddIn.CrmItemSelector.SelectionChangedEvent(this.sugarItemSelector_SelectionChanged);
 			// 
 			// buttonSave
 			// 

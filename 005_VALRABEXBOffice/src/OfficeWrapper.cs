@@ -41,7 +41,7 @@ namespace VALRABEX.B.Office
 				explorer = objOutlook.Explorers.Add (ns.GetDefaultFolder (Microsoft.Office.Interop.Outlook.OlDefaultFolders.olFolderInbox), 
 					Microsoft.Office.Interop.Outlook.OlFolderDisplayMode.olFolderDisplayNormal);
 				explorer.Activate ();
-				Marshal.ReleaseComObject (ns);
+				if (Marshal.IsComObject(ns)) Marshal.ReleaseComObject(ns);
 				needToQuit = true;
 			}
 
@@ -70,15 +70,15 @@ namespace VALRABEX.B.Office
 			// Display(true) is modal, so the release and quit below wait until the user closes the
 			// compose window.
 			newItem.Display (true);
-			Marshal.ReleaseComObject (newItem);
+			if (Marshal.IsComObject(newItem)) Marshal.ReleaseComObject(newItem);
 
 			if (needToQuit) {
 				explorer.Close ();
 				objOutlook.Quit ();
-				Marshal.ReleaseComObject (explorer);
+				if (Marshal.IsComObject(explorer)) Marshal.ReleaseComObject(explorer);
 				
 			}
-			Marshal.ReleaseComObject (objOutlook);
+			if (Marshal.IsComObject(objOutlook)) Marshal.ReleaseComObject(objOutlook);
 		}
 		
 		/// <summary>

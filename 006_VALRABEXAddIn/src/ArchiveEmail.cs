@@ -6,7 +6,6 @@ using System.Collections;
 using log4net;
 using VALRABEX.Common.Model;
 using VALRABEX.Common.Locale;
-using VALRABEX.Common.Model.Data;
 using VALRABEX.Common.License;
 
 namespace VALRABEX.AddIn

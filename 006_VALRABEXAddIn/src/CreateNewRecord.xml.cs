@@ -5,7 +5,7 @@ using System.Xml.Serialization;
 
 using VALRABEX.Common;
 
-using AddInUtils;
+using static VALRABEX.AddIn.AddInUtils;
 using log4net;
 using System.Reflection;
 using VALRABEX.Common.Model;

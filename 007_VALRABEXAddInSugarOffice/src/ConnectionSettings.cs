@@ -2,7 +2,7 @@ using System;
 using System.Drawing;
 using System.ComponentModel;
 using System.Windows.Forms;
-using VALRABEX.AddIn.Sugar.Office.AddInUtils;
+using static VALRABEX.AddIn.AddInUtils;
 using VALRABEX.Common;
 using VALRABEX.Common.Locale;
 using VALRABEX.B.Sugar;

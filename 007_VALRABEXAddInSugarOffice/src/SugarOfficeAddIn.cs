@@ -130,7 +130,7 @@ namespace VALRABEX.AddIn.Sugar.Office
 				mailItem.Subject = subject;
 			}
 			msg.Send();
-			System.Runtime.InteropServices.Marshal.ReleaseComObject(mailItem);
+			if (System.Runtime.InteropServices.Marshal.IsComObject(mailItem)) System.Runtime.InteropServices.Marshal.ReleaseComObject(mailItem);
 		}
 		
 

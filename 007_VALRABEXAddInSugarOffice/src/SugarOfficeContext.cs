@@ -3,9 +3,8 @@ using System.Windows.Forms;
 
 using System.Reflection;
 
-using VALRABEX.Common.Log;
 using VALRABEX.Common;
-using VALRABEX.AddIn.Sugar.Office.Forms;
+using Locale = VALRABEX.Common.Locale;
 
 using VALRABEX.Common.Model;
 using VALRABEX.Common.Security;

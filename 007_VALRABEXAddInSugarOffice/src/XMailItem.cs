@@ -4,9 +4,9 @@ using System.Windows.Forms;
 using System.Reflection;
 
 using Outlook = Microsoft.Office.Interop.Outlook;
-using Office = Microsoft.Office.Core;
 
 using VALRABEX.Common;
+using Locale = VALRABEX.Common.Locale;
 using VALRABEX.Common.Model;
 using VALRABEX.B.Sugar;
 
@@ -14,7 +14,7 @@ using VALRABEX.B.Office;
 
 namespace VALRABEX.AddIn.Sugar.Office
 {
-    public delegate void XEventHandler(XEventArgs ea);
+    using Office = Microsoft.Office.Core;
 
     /// <summary>
     /// Wraps one Outlook mail item and its legacy command bar button; archives the mail to the CRM
@@ -59,6 +59,41 @@ namespace VALRABEX.AddIn.Sugar.Office
 
         object myMissing;
 
+        #endregion
+
+        #region constructor
+        /// <summary>
+        /// Wraps a mail opened in its own inspector; without a ribbon the inspector gets its own
+        /// command bar button.
+        /// </summary>
+        public XMailItem(object item, Outlook.MailItem selected, bool hasRibbon)
+        {
+            myMailItem = (Outlook.MailItem)item;
+            parentMail = selected;
+            HasRibbon = hasRibbon;
+            myMissing = Missing.Value;
+            myID = myMailItem.GetHashCode();
+            ((Outlook.ItemEvents_10_Event)myMailItem).Send += new Outlook.ItemEvents_10_SendEventHandler(myMailItem_Send);
+            ((Outlook.ItemEvents_10_Event)myMailItem).Close += new Outlook.ItemEvents_10_CloseEventHandler(myMailItem_Close);
+            if (!HasRibbon)
+            {
+                myInspector = (Outlook.InspectorClass)myMailItem.GetInspector;
+                myCommandBar = myInspector.CommandBars["Standard"];
+                myButton = (Office.CommandBarButton)myCommandBar.Controls.Add(Office.MsoControlType.msoControlButton, myMissing, myMissing, myMissing, true);
+                myButton.Style = Office.MsoButtonStyle.msoButtonIconAndCaption;
+                myButton.Tag = myID.ToString();
+                SetImage();
+                UpdateCaption();
+                myButton.Click += new Office._CommandBarButtonEvents_ClickEventHandler(myButton_Click);
+            }
+        }
+
+        private void myMailItem_Close(ref bool Cancel)
+        {
+            CleanUp();
+            if (Item_Closed != null)
+                Item_Closed(this, new XEventArgs(HashCode));
+        }
         #endregion
 
         #region events

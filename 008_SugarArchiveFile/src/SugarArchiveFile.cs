@@ -6,7 +6,7 @@ using VALRABEX.Common;
 using VALRABEX.Common.License;
 using VALRABEX.Common.Model;
 using VALRABEX.AddIn;
-using VALRABEX.AddIn.AddInUtils;
+using static VALRABEX.AddIn.AddInUtils;
 using VALRABEX.AddIn.Sugar.Office;
 using log4net;
 

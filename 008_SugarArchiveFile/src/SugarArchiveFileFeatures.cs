@@ -4,10 +4,9 @@ using System.Windows.Forms;
 using log4net;
 using System.Reflection;
 using System.IO;
-using GM.Common.Locale;
-using GM.Common;
-using GM.Common.Utils;
-using VALRABEX.AddIn.AddInUtils;
+using VALRABEX.Common.Locale;
+using VALRABEX.Common;
+using static VALRABEX.AddIn.AddInUtils;
 using IWshRuntimeLibrary;
 
 namespace SugarArchiveFile

@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
-using VALRABEX.AddIn.AddInUtils;
+using static VALRABEX.AddIn.AddInUtils;
 using VALRABEX.AddIn.Sugar.Office.Configurator.Properties;
 using VALRABEX.B.Sugar;
 using VALRABEX.Common;
@@ -35,6 +35,16 @@ namespace VALRABEX.AddIn.Sugar.Office.Config
 		public Configurator()
 		{
 			InitializeComponent();
+		}
+
+		[STAThread]
+		public static void Main(string[] args)
+		{
+			ResMgr.SetCulture();
+			SugarOfficeContext ctx = new SugarOfficeContext();
+			ctx.Init();
+			AddInUtils.EnableVisualStyles(ctx);
+			Application.Run(new Configurator());
 		}
 		#endregion
 

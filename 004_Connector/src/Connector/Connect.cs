@@ -99,7 +99,7 @@ namespace Connector
         /// This is read through the shared AddInImpl and can be null before that is set up.
         /// SystemEvents_PowerModeChanged checks for null before using it.
         /// </summary>
-        public GM.Common.ToolContext ToolContext { get { return VALRABEX.AddIn.AddInUtils.AddInImpl.ToolContext; } }
+        public VALRABEX.Common.ToolContext ToolContext { get { return VALRABEX.AddIn.AddInUtils.AddInImpl.ToolContext; } }
         public VALRABEX.AddIn.Sugar.Office.SugarOfficeContext SugarOfficeContext { get; set; }
 
         private VALRABEX.AddIn.Sugar.Office.Sync.SyncScheduler syncScheduler = new VALRABEX.AddIn.Sugar.Office.Sync.SyncScheduler();
@@ -112,7 +112,7 @@ namespace Connector
         {
             // The culture is set before the context and the logging calls below, so that localized
             // strings use it.
-            GM.Common.ResMgr.SetCulture();
+            VALRABEX.Common.ResMgr.SetCulture();
             this.SugarOfficeContext = new VALRABEX.AddIn.Sugar.Office.SugarOfficeContext();
             // Init runs before EnableVisualStyles, which takes this context.
             this.SugarOfficeContext.Init();
@@ -364,7 +364,7 @@ namespace Connector
 
             // Example: a mail linked to "Acme" gives "<>" + the localized "Sugar" + " [Acme]". An
             // unlinked item gives "... [----]".
-            return "<>" + GM.Common.Locale.ml.ml_string("Sugar", "Sugar") + " [" + caption + "]";
+            return "<>" + VALRABEX.Common.Locale.ml.ml_string("Sugar", "Sugar") + " [" + caption + "]";
         }
 
         private void UpdateCaption()
@@ -412,7 +412,7 @@ namespace Connector
                 log.Debug("Last response: " + VALRABEX.AddIn.AddInUtils.AddInImpl.CrmWrapperAddIn.GetLastProtocolResponse());
                 log.Debug("Last request: " + VALRABEX.AddIn.AddInUtils.AddInImpl.CrmWrapperAddIn.GetLastProtocolRequest());
                 string msg = ex.Message + "\n Error at SugarCRM server:\n" + VALRABEX.AddIn.AddInUtils.AddInImpl.CrmWrapperAddIn.GetLastProtocolResponse();
-                MessageBox.Show(msg, GM.Common.Locale.ml.ml_string("LorroRia", "LorroRia"), MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(msg, VALRABEX.Common.Locale.ml.ml_string("LorroRia", "LorroRia"), MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 
@@ -585,12 +585,12 @@ namespace Connector
                     String noteId = VALRABEX.B.Office.OfficeSupport.getPropertyWord(wordApp.ActiveDocument, "SugarNoteId");
                     String noteName = VALRABEX.B.Office.OfficeSupport.getPropertyWord(wordApp.ActiveDocument, "SugarNoteName");
 
-                    GM.Common.Model.CrmItemInfo obj = null;
+                    VALRABEX.Common.Model.CrmItemInfo obj = null;
                     // A link is passed only when the name and id are both non-empty and the type
                     // is present. Otherwise obj stays null and DoArchive receives no record.
                     if (projId != null && itemType != null && projName != null && projName.Length > 0 && projId.Length > 0)
                     {
-                        obj = new GM.Common.Model.CrmItemInfo(projId, projName, itemType);
+                        obj = new VALRABEX.Common.Model.CrmItemInfo(projId, projName, itemType);
                     }
 
                     VALRABEX.AddIn.ArchiveDocument.DoArchive(
@@ -601,7 +601,7 @@ namespace Connector
                 {
                     // Excel archiving requires a licence feature. When it is missing, the user is
                     // warned and nothing is saved or archived.
-                    if (GM.Common.License.LicenseFile.WarnIfMissing(this.ToolContext, GM.Common.License.ProductFeature.Connector_Excel))
+                    if (VALRABEX.Common.License.LicenseFile.WarnIfMissing(this.ToolContext, VALRABEX.Common.License.ProductFeature.Connector_Excel))
                     {
                         return;
                     }
@@ -638,12 +638,12 @@ namespace Connector
                     log.Debug("noteName:" + noteName);
                     System.Threading.Thread.CurrentThread.CurrentCulture = ci;
 
-                    GM.Common.Model.CrmItemInfo obj = null;
+                    VALRABEX.Common.Model.CrmItemInfo obj = null;
                     // Unlike Word, empty strings are accepted here. Only null values leave obj
                     // null.
                     if (projName != null && projId != null && itemType != null)
                     {
-                        obj = new GM.Common.Model.CrmItemInfo(projId, projName, itemType);
+                        obj = new VALRABEX.Common.Model.CrmItemInfo(projId, projName, itemType);
                         log.Debug("Constructing CrmItemInfo:" + obj);
                     }
 
@@ -680,10 +680,10 @@ namespace Connector
                     log.Debug("noteId:" + noteId);
                     log.Debug("noteName:" + noteName);
 
-                    GM.Common.Model.CrmItemInfo obj = null;
+                    VALRABEX.Common.Model.CrmItemInfo obj = null;
                     if (projName != null && projId != null && itemType != null)
                     {
-                        obj = new GM.Common.Model.CrmItemInfo(projId, projName, itemType);
+                        obj = new VALRABEX.Common.Model.CrmItemInfo(projId, projName, itemType);
                         log.Debug("Constructing CrmItemInfo:" + obj);
                     }
                     log.Debug("Access Archiving");
@@ -870,7 +870,7 @@ namespace Connector
 
         public System.Object GetButtonImage(object control)
         {
-            return GM.Common.ResMgr.getImage();
+            return VALRABEX.Common.ResMgr.getImage();
         }
 
     }

@@ -171,7 +171,7 @@ namespace VALRABEX.AddIn.Sugar.Office.Sync
 			{
 				log.Debug("Releasing namespace");
 				if(olNs!=null)
-					System.Runtime.InteropServices.Marshal.ReleaseComObject (olNs);
+					if (System.Runtime.InteropServices.Marshal.IsComObject(olNs)) System.Runtime.InteropServices.Marshal.ReleaseComObject(olNs);
 			}catch(Exception e)
 			{
 				log.Debug("Problem releasing namespace: ",e);
@@ -180,7 +180,7 @@ namespace VALRABEX.AddIn.Sugar.Office.Sync
 			{
 				log.Debug("Releasing application");
 				if(olApp!=null)
-					System.Runtime.InteropServices.Marshal.ReleaseComObject (olApp);
+					if (System.Runtime.InteropServices.Marshal.IsComObject(olApp)) System.Runtime.InteropServices.Marshal.ReleaseComObject(olApp);
 			}catch(Exception e)
 			{
 				log.Debug("Problem releasing application",e);
@@ -237,9 +237,9 @@ namespace VALRABEX.AddIn.Sugar.Office.Sync
 					try
 					{
 						if(folder!=null)
-							System.Runtime.InteropServices.Marshal.ReleaseComObject(folder);
+							if (System.Runtime.InteropServices.Marshal.IsComObject(folder)) System.Runtime.InteropServices.Marshal.ReleaseComObject(folder);
 						if(folderItems!=null)
-							System.Runtime.InteropServices.Marshal.ReleaseComObject(folderItems);
+							if (System.Runtime.InteropServices.Marshal.IsComObject(folderItems)) System.Runtime.InteropServices.Marshal.ReleaseComObject(folderItems);
 
 					}
 					catch (Exception){}
@@ -415,7 +415,7 @@ namespace VALRABEX.AddIn.Sugar.Office.Sync
 										BindingFlags.InvokeMethod,	null,
 										oItem,
 										objArgs);
-					System.Runtime.InteropServices.Marshal.ReleaseComObject(oItem);
+					if (System.Runtime.InteropServices.Marshal.IsComObject(oItem)) System.Runtime.InteropServices.Marshal.ReleaseComObject(oItem);
 				} catch (Exception){}
 			}
 			catch (Exception e) {
@@ -462,7 +462,7 @@ namespace VALRABEX.AddIn.Sugar.Office.Sync
 			{
 				try
 				{
-					System.Runtime.InteropServices.Marshal.ReleaseComObject (sOItem);
+					if (System.Runtime.InteropServices.Marshal.IsComObject(sOItem)) System.Runtime.InteropServices.Marshal.ReleaseComObject(sOItem);
 				} catch (Exception){}
 			}
 		}
@@ -504,7 +504,7 @@ namespace VALRABEX.AddIn.Sugar.Office.Sync
 					BindingFlags.InvokeMethod,	null,
 					oItem,
 					param);
-				System.Runtime.InteropServices.Marshal.ReleaseComObject(oItem);
+				if (System.Runtime.InteropServices.Marshal.IsComObject(oItem)) System.Runtime.InteropServices.Marshal.ReleaseComObject(oItem);
 				oItem=null;
 				oItem = oFolder.GetType().InvokeMember(
 					"FindNext",		
@@ -692,7 +692,7 @@ namespace VALRABEX.AddIn.Sugar.Office.Sync
 					BindingFlags.InvokeMethod,	null,
 					objItem,
 					new object[]{Microsoft.Office.Interop.Outlook.OlInspectorClose.olDiscard});
-				System.Runtime.InteropServices.Marshal.ReleaseComObject(objItem);
+				if (System.Runtime.InteropServices.Marshal.IsComObject(objItem)) System.Runtime.InteropServices.Marshal.ReleaseComObject(objItem);
 				}catch (Exception e) {
 					log.Error("Error retrieving Outlook item",e);
 				}
@@ -703,7 +703,7 @@ namespace VALRABEX.AddIn.Sugar.Office.Sync
 					folderItems,
 					null);
 			}
-			System.Runtime.InteropServices.Marshal.ReleaseComObject(folderItems);
+			if (System.Runtime.InteropServices.Marshal.IsComObject(folderItems)) System.Runtime.InteropServices.Marshal.ReleaseComObject(folderItems);
 			folderItems=null;
 			
 			}catch (Exception e) {
@@ -762,7 +762,7 @@ namespace VALRABEX.AddIn.Sugar.Office.Sync
 					BindingFlags.GetProperty,
 					null,
 					folder,new object[]{})+"";
-				System.Runtime.InteropServices.Marshal.ReleaseComObject(folder);
+				if (System.Runtime.InteropServices.Marshal.IsComObject(folder)) System.Runtime.InteropServices.Marshal.ReleaseComObject(folder);
 				adapter.Finish();
 				return folderPath;
 			}
@@ -841,7 +841,7 @@ namespace VALRABEX.AddIn.Sugar.Office.Sync
 								"Close",BindingFlags.InvokeMethod,	null,
 								oItem,
 								args);
-					System.Runtime.InteropServices.Marshal.ReleaseComObject(oItem);
+					if (System.Runtime.InteropServices.Marshal.IsComObject(oItem)) System.Runtime.InteropServices.Marshal.ReleaseComObject(oItem);
 					return true;
 				}
 			}
@@ -900,7 +900,7 @@ namespace VALRABEX.AddIn.Sugar.Office.Sync
 						new object[]{});
 					if(subFolder != null) {
 						items.AddRange(GetFolderItems(strItemType, category, subFolder, updatedSince));
-						System.Runtime.InteropServices.Marshal.ReleaseComObject(subFolder);
+						if (System.Runtime.InteropServices.Marshal.IsComObject(subFolder)) System.Runtime.InteropServices.Marshal.ReleaseComObject(subFolder);
 					}
 				}
 			}
@@ -936,7 +936,7 @@ namespace VALRABEX.AddIn.Sugar.Office.Sync
 					BindingFlags.GetProperty,
 					null,
 					oFolder,null);
-				System.Runtime.InteropServices.Marshal.ReleaseComObject(oFolder);
+				if (System.Runtime.InteropServices.Marshal.IsComObject(oFolder)) System.Runtime.InteropServices.Marshal.ReleaseComObject(oFolder);
 
 				object Count = folders.GetType().InvokeMember(
 					"Count",
@@ -1108,13 +1108,13 @@ namespace VALRABEX.AddIn.Sugar.Office.Sync
 				string sFind="[Email1Address] = '"+email+"' Or [Email2Address] = '"+email+"' Or [Email3Address] = '"+email+"'";
 				if(!(folderItems is Microsoft.Office.Interop.Outlook.Items))
 				{
-					System.Runtime.InteropServices.Marshal.ReleaseComObject(defFolder);
+					if (System.Runtime.InteropServices.Marshal.IsComObject(defFolder)) System.Runtime.InteropServices.Marshal.ReleaseComObject(defFolder);
 					return null;
 				}
 				object oItem = (folderItems as Microsoft.Office.Interop.Outlook.Items).Find(sFind);
 				if(oItem==null){
-					System.Runtime.InteropServices.Marshal.ReleaseComObject(folderItems);
-					System.Runtime.InteropServices.Marshal.ReleaseComObject(defFolder);
+					if (System.Runtime.InteropServices.Marshal.IsComObject(folderItems)) System.Runtime.InteropServices.Marshal.ReleaseComObject(folderItems);
+					if (System.Runtime.InteropServices.Marshal.IsComObject(defFolder)) System.Runtime.InteropServices.Marshal.ReleaseComObject(defFolder);
 					return null;
 				}
 				object eid=oItem.GetType().InvokeMember(
@@ -1124,9 +1124,9 @@ namespace VALRABEX.AddIn.Sugar.Office.Sync
 					oItem,
 					null);
 							
-				System.Runtime.InteropServices.Marshal.ReleaseComObject(oItem);
-				System.Runtime.InteropServices.Marshal.ReleaseComObject(folderItems);
-				System.Runtime.InteropServices.Marshal.ReleaseComObject(defFolder);
+				if (System.Runtime.InteropServices.Marshal.IsComObject(oItem)) System.Runtime.InteropServices.Marshal.ReleaseComObject(oItem);
+				if (System.Runtime.InteropServices.Marshal.IsComObject(folderItems)) System.Runtime.InteropServices.Marshal.ReleaseComObject(folderItems);
+				if (System.Runtime.InteropServices.Marshal.IsComObject(defFolder)) System.Runtime.InteropServices.Marshal.ReleaseComObject(defFolder);
 				if(eid==null)
 					return null;
 				return eid.ToString();
@@ -1218,7 +1218,7 @@ namespace VALRABEX.AddIn.Sugar.Office.Sync
 							}
 							try
 							{
-								System.Runtime.InteropServices.Marshal.ReleaseComObject (rc);
+								if (System.Runtime.InteropServices.Marshal.IsComObject(rc)) System.Runtime.InteropServices.Marshal.ReleaseComObject(rc);
 							} catch (Exception){}
 						}
 						if(data.Length>0)

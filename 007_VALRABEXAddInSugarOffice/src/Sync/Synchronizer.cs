@@ -10,7 +10,6 @@ using VALRABEX.AddIn.Sugar.Office;
 
 using VALRABEX.B.Sugar;
 using VALRABEX.Common.License;
-using VALRABEX.AddIn.Sugar.Office.Forms;
 
 using VALRABEX.B.Sugar.Soap;
 using VALRABEX.AddIn.Sugar.Office.Sync;

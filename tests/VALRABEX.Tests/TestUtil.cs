@@ -1,0 +1,28 @@
+using System.Reflection;
+using System.Windows.Forms;
+using VALRABEX.AddIn.Sugar.Office;
+
+namespace VALRABEX.Tests
+{
+    /// <summary>Reaches a form's designer fields and starts the program's own context.</summary>
+    static class TestUtil
+    {
+        public static T Field<T>(object o, string name)
+        {
+            return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).GetValue(o);
+        }
+
+        public static void Click(object form, string button)
+        {
+            Field<Button>(form, button).PerformClick();
+        }
+
+        /// <summary>A fresh context over the settings stored now, as every program's Main makes it.</summary>
+        public static SugarOfficeContext NewContext()
+        {
+            SugarOfficeContext ctx = new SugarOfficeContext();
+            ctx.Init();
+            return ctx;
+        }
+    }
+}
