@@ -28,7 +28,7 @@ namespace SugarArchiveFile
 		/// create and delete the shortcut. The name depends on what ml.ml_string returns, so if
 		/// that text changes, a shortcut made earlier is no longer found here and stays behind.
 		/// </summary>
-		private string sPath = System.Environment.GetFolderPath (System.Environment.SpecialFolder.SendTo) + "\\Archive to " + ml.ml_string ("SugarCRM", "SugarCRM") + ".lnk";
+		private string sPath = Util.SendToFolder + "\\Archive to " + ml.ml_string ("SugarCRM", "SugarCRM") + ".lnk";
 		/// <summary>
 		/// One logger per type, named after this class, so log configuration can filter this
 		/// dialog's messages.

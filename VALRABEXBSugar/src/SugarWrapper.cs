@@ -234,8 +234,19 @@ namespace VALRABEX.B.Sugar
 			return Note(null, name, parentModule, parentId, contentType, fileName, data);
 		}
 
+		/// <summary>
+		/// The file as a note (docId: the note it overwrites) on the item; on a document, as the
+		/// document's next revision.
+		/// </summary>
 		public void ArchiveFile(FileInfo file, CrmItemInfo parent, string docName, string docId)
 		{
+			if (parent.itemType == "Documents")
+			{
+				Impl.SetDocumentRevision(new document_revision { id = parent.id, document_name = parent.name, filename = file.Name,
+					revision = "" + (Impl.GetEntriesCount("DocumentRevisions", "document_id = " + Quote(parent.id), false) + 1),
+					file = Convert.ToBase64String(File.ReadAllBytes(file.FullName)) });
+				return;
+			}
 			Note(docId, docName, parent.itemType, parent.id, System.Web.MimeMapping.GetMimeMapping(file.Name), file.Name, File.ReadAllBytes(file.FullName));
 		}
 

@@ -112,9 +112,10 @@ namespace VALRABEX.B.Sugar
 				throw new SugarException(e);
 		}
 
+		/// <summary>The session; when there is none (a connect was refused), logs in again with the settings now held.</summary>
 		string Sess()
 		{
-			if (Session == null)
+			if (Session == null && !Connect())
 				throw new InvalidOperationException("Not connected to the CRM");
 			return Session;
 		}
@@ -206,6 +207,14 @@ namespace VALRABEX.B.Sugar
 			return_document_revision r = Soap.get_document_revision(Sess(), revisionId);
 			Check(r.error);
 			return r.document_revision;
+		}
+
+		/// <summary>Adds the revision (its id: the document's) and makes it current; returns the revision's id.</summary>
+		public string SetDocumentRevision(document_revision rev)
+		{
+			set_entry_result r = Soap.set_document_revision(Sess(), rev);
+			Check(r.error);
+			return r.id;
 		}
 	}
 

@@ -27,6 +27,20 @@ namespace VALRABEX.Common
             }
         }
 
+        /// <summary>
+        /// The user's Send To folder. Where the system names none (Mono), the place Windows keeps
+        /// it, Microsoft\Windows\SendTo in the application data folder, made when missing.
+        /// </summary>
+        public static string SendToFolder
+        {
+            get
+            {
+                string p = Environment.GetFolderPath(Environment.SpecialFolder.SendTo);
+                return p != "" ? p : Directory.CreateDirectory(Path.Combine(Environment.GetFolderPath(
+                    Environment.SpecialFolder.ApplicationData), "Microsoft", "Windows", "SendTo")).FullName;
+            }
+        }
+
         public static string HtmlDecode(string s)
         {
             return HttpUtility.HtmlDecode(s);

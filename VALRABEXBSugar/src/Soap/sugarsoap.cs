@@ -109,6 +109,13 @@ namespace VALRABEX.B.Sugar.Soap
 		{
 			return (return_document_revision)Invoke("get_document_revision", new object[] { session, i })[0];
 		}
+
+		[SoapRpcMethod(NS + "/set_document_revision", RequestNamespace = NS, ResponseNamespace = NS), SoapDump]
+		[return: SoapElement("return")]
+		public set_entry_result set_document_revision(string session, document_revision note)
+		{
+			return (set_entry_result)Invoke("set_document_revision", new object[] { session, note })[0];
+		}
 	}
 
 	/// <summary>Puts the SOAP texts of a call into the proxy's LastRequest/LastResponse.</summary>

@@ -153,7 +153,7 @@ namespace SugarServer
 			{ "get_entry_list", "get_entry_list_result" }, { "get_entries_count", "get_entries_count_result" },
 			{ "get_entry", "get_entry_result" }, { "set_entry", "set_entry_result" }, { "login", "set_entry_result" },
 			{ "get_relationships", "get_relationships_result" }, { "set_note_attachment", "set_entry_result" },
-			{ "get_document_revision", "return_document_revision" } };
+			{ "get_document_revision", "return_document_revision" }, { "set_document_revision", "set_entry_result" } };
 
 		/// <summary>The answer of the operation; an API error comes back in its result's error.</summary>
 		public object Call(Req r)
@@ -178,6 +178,7 @@ namespace SugarServer
 					case "get_relationships": return GetRelationships(r);
 					case "set_note_attachment": return SetNoteAttachment(r);
 					case "get_document_revision": return GetDocumentRevision(r);
+					case "set_document_revision": return SetDocumentRevision(r);
 				}
 				throw new NotSupportedException("No operation " + r.Op);
 			}
@@ -301,6 +302,22 @@ namespace SugarServer
 				throw new ApiError("21", "File Does Not Exist", "No note with this id");
 			File.WriteAllBytes(Path.Combine(upload, Path.GetFileName(id)), Convert.FromBase64String(r.S("file", n) ?? ""));
 			Save("Notes", new Dictionary<string, string> { { "id", id }, { "filename", r.S("filename", n) ?? "" } });
+			return new Str("set_entry_result", "id", id, "error", Ok());
+		}
+
+		/// <summary>
+		/// Adds a DocumentRevisions record of the document (id) with its revision, file name and file,
+		/// and makes it the document's current revision; returns the revision's id.
+		/// </summary>
+		object SetDocumentRevision(Req r)
+		{
+			XmlElement n = r.Get("note");
+			string doc = r.S("id", n) ?? "";
+			if (Convert.ToInt32(Cmd("SELECT COUNT(*) FROM " + Table("Documents") + " WHERE deleted=0 AND id=@p0", doc).ExecuteScalar()) == 0)
+				throw new ApiError("20", "Document Does Not Exist", "No document with this id");
+			string id = Save("DocumentRevisions", new Dictionary<string, string> { { "document_id", doc }, { "revision", r.S("revision", n) ?? "" }, { "filename", r.S("filename", n) ?? "" } });
+			File.WriteAllBytes(Path.Combine(upload, id), Convert.FromBase64String(r.S("file", n) ?? ""));
+			Save("Documents", new Dictionary<string, string> { { "id", doc }, { "document_revision_id", id } });
 			return new Str("set_entry_result", "id", id, "error", Ok());
 		}
 
