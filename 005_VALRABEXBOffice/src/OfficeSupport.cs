@@ -322,8 +322,9 @@ namespace VALRABEX.B.Office
             object objDummy = System.Reflection.Missing.Value;
             // The list separator goes inside the wildcard count because Word expects the locale's
             // separator there; with "," the pattern matches {{ then 1 to 50 letters, digits,
-            // underscores or dots, then }}. A separator of ";" gives the same count.
-            string findText = @"\{\{[a-zA-Z0-9_\.]{1" + ls + @"50}\}\}";
+            // underscores, dots or the ":", "[", "]" and "!" of related records' keys, then }}.
+            // A separator of ";" gives the same count.
+            string findText = @"\{\{[a-zA-Z0-9_\.:\[\]!]{1" + ls + @"50}\}\}";
             object bWildcard = true;
             doWordExecuteFind(range, findText, bWildcard);
         }
@@ -468,6 +469,13 @@ namespace VALRABEX.B.Office
             doWordFind(range);
             while (range.Find.Found)
             {
+                // The counter is shared across all ranges of the document, so the free limit
+                // applies to the whole document. The check comes before the replacement, so a
+                // sixth match stays as it is.
+                if (fCnt >= 5 && LicenseFile.WarnIfMissing(tc, ProductFeature.mailmerge, "Free version makes replace for up to 5 entries"))
+                {
+                    return false;
+                }
                 fCnt++;
                 string key = range.Text;
                 // The found text always carries two braces on each side, so the key is the text
@@ -482,13 +490,6 @@ namespace VALRABEX.B.Office
                 // Find shrinks the range to the match.
                 range = orange.Duplicate;
                 doWordFind(range);
-                // The counter is shared across all ranges of the document, so the free limit
-                // applies to the whole document. With the check after the replacement, the sixth
-                // match is still replaced before the loop stops.
-                if (fCnt > 5 && LicenseFile.WarnIfMissing(tc, ProductFeature.mailmerge, "Free version makes replace for up to 5 entries"))
-                {
-                    break;
-                }
             }
             // The "$" search runs over the whole document content, not the range passed in. Later
             // searches in it start from the saved copy of the passed range.
@@ -496,6 +497,11 @@ namespace VALRABEX.B.Office
             doWordFind1(range);
             while (range.Find.Found)
             {
+                if (fCnt >= 5 && LicenseFile.WarnIfMissing(tc, ProductFeature.mailmerge, "Free version makes replace for up to 5 entries"))
+                {
+                    // The caller then skips all remaining shapes, headers and footers.
+                    return false; // kill the document processing if its a free version...
+                }
                 fCnt++;
                 string key = range.Text;
                 // The key is the found text without its leading "$"; "$city" gives "city".
@@ -506,12 +512,6 @@ namespace VALRABEX.B.Office
                 range.Text = getReplacementText(key, "$ " + key, contact, userInfo, strToday);
                 range = orange.Duplicate;
                 doWordFind1(range);
-                if (fCnt > 5 && LicenseFile.WarnIfMissing(tc, ProductFeature.mailmerge, "Free version makes replace for up to 5 entries"))
-                {
-                    // Unlike the first loop, this one returns false, so the caller skips all
-                    // remaining shapes, headers and footers.
-                    return false; // kill the document processing if its a free version...
-                }
             }
             return true;
         }

@@ -420,8 +420,7 @@ namespace VALRABEX.AddIn.Sugar.Office
 				{
 					string resId = DoArchiveOutlook2Sugar("Calls", item.EntryID);
 
-					// Calls are recorded with the module label "Contacts", not "Calls".
-					info = new SynchronizedActivityInfo(resId, item.EntryID, item, "Contacts");
+					info = new SynchronizedActivityInfo(resId, item.EntryID, item, "Calls");
 					mailInfos.Add(info);
 				}
 				else

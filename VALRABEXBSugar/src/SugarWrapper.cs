@@ -258,16 +258,13 @@ namespace VALRABEX.B.Sugar
 		}
 
 		/// <summary>
-		/// Stores the mail as an Email record (subject and body as edited when given, the values of
-		/// emailProps added), related to every parent when relate is set, with its attachments as
-		/// notes when includeAttachments is set.
+		/// Stores the mail as an Email record (subject and body as edited when given, the values set
+		/// in emailProps over the mail's), related to every parent when relate is set, with its
+		/// attachments as notes when includeAttachments is set.
 		/// </summary>
 		public void ArchiveEmail(ToolContext tc, MailItemInfo mail, CrmItemInfo[] parents, bool sent, bool relate, string subject, string body, CrmItem emailProps, bool includeAttachments)
 		{
 			Hashtable v = new Hashtable();
-			if (emailProps != null)
-				foreach (DictionaryEntry e in emailProps)
-					v[e.Key] = e.Value;
 			v["name"] = subject ?? mail["Subject"];
 			v["description"] = body ?? mail["Body"];
 			if (body == null)
@@ -279,6 +276,10 @@ namespace VALRABEX.B.Sugar
 			v["date_sent"] = mail.MessageDate.ToString("yyyy-MM-dd HH:mm:ss");
 			v["type"] = "archived";
 			v["status"] = sent ? "sent" : "read";
+			if (emailProps != null)
+				foreach (DictionaryEntry e in emailProps)
+					if (!string.IsNullOrEmpty("" + e.Value))
+						v[e.Key] = e.Value;
 			if (relate && parents.Length > 0)
 			{
 				v["parent_type"] = parents[0].itemType;

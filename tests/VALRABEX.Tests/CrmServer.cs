@@ -49,7 +49,9 @@ namespace VALRABEX.Tests
 
         public void Dispose()
         {
-            try { server.Kill(); } catch (InvalidOperationException) { }
+            try { server.Kill(); server.WaitForExit(); } catch (InvalidOperationException) { }
+            File.Delete(Db);
+            if (Directory.Exists(Db + ".upload")) Directory.Delete(Db + ".upload", true);
         }
     }
 }

@@ -280,9 +280,8 @@ namespace Connector
 
             //Remove the Archive button
             Object missing = System.Reflection.Missing.Value;
-            // This assumes sugarButton was created. When the ribbon is used instead of a command
-            // bar button, sugarButton may still be null here.
-            sugarButton.Delete(missing);
+            // With the ribbon there is no command bar button to remove.
+            if (sugarButton != null) sugarButton.Delete(missing);
             sugarButton = null;
             log.Debug("OnBeginShutdown done");
         }

@@ -152,7 +152,7 @@ namespace Microsoft.Office.Interop.Word
             {
                 char ch = w[i];
                 if (ch == '\\' && i + 1 < w.Length) sb.Append(Regex.Escape(w[++i].ToString()));
-                else if (ch == '[') { int e = w.IndexOf(']', i + 1); sb.Append(w, i, e - i + 1); i = e; }
+                else if (ch == '[') { int e = i + 1; while (w[e] != ']') e += w[e] == '\\' ? 2 : 1; sb.Append(w, i, e - i + 1); i = e; }
                 else if (ch == '{') { int e = w.IndexOf('}', i); sb.Append(w.Substring(i, e - i + 1).Replace(';', ',')); i = e; }
                 else if (ch == '?') sb.Append('.');
                 else if (ch == '*') sb.Append(".*?");

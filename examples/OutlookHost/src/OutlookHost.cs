@@ -1,0 +1,158 @@
+// Example host of the Office add-in Connector.Connect: it does Outlook's part on the Outlook
+// stand-in (stubs/Office). It puts a few items into the stand-in's store, loads the add-in
+// (IDTExtensibility2), takes its ribbon markup (IRibbonExtensibility) and calls the callbacks the
+// markup names, shows the explorer with the add-in's button and a window for each opened item.
+// With --no-ribbon it is an Outlook without ribbon: the add-in adds command-bar buttons instead.
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using System.Xml.Linq;
+using Microsoft.Office.Core;
+using Outlook = Microsoft.Office.Interop.Outlook;
+
+namespace OutlookHost
+{
+    /// <summary>The explorer window; also the ribbon the add-in gets in its onLoad callback.</summary>
+    class Host : Form, IRibbonUI
+    {
+        readonly Outlook.Application app = new Outlook.Application();
+        readonly Connector.Connect addIn = new Connector.Connect();
+        readonly Outlook.Explorer explorer;
+        readonly ListBox list = new ListBox { Dock = DockStyle.Fill, SelectionMode = SelectionMode.MultiExtended, FormattingEnabled = true };
+        readonly Button button = new Button { Dock = DockStyle.Top, Height = 32 };
+        readonly XElement ribbonButton;
+        Array custom = new object[0];
+
+        [STAThread]
+        static void Main(string[] args)
+        {
+            Application.Run(new Host(!args.Contains("--no-ribbon")));
+        }
+
+        Host(bool ribbon)
+        {
+            Text = "Inbox - Outlook (example host)";
+            Width = 560; Height = 360;
+            Outlook.NameSpace ns = app.GetNamespace("MAPI");
+            AddItems(ns);
+            explorer = app.Explorers.Add(ns.GetDefaultFolder(Outlook.OlDefaultFolders.olFolderInbox));
+            explorer.Activate();
+
+            addIn.OnConnection(app, Extensibility.ext_ConnectMode.ext_cm_Startup, null, ref custom);
+            if (ribbon)
+            {
+                XElement ui = XElement.Parse(((IRibbonExtensibility)addIn).GetCustomUI("Microsoft.Outlook.Explorer"));
+                ribbonButton = ui.Descendants().First(e => e.Name.LocalName == "button");
+                Callback((string)ui.Attribute("onLoad"), this);
+            }
+            addIn.OnStartupComplete(ref custom);
+            app.Inspectors.NewInspector += i => BeginInvoke((Action)(() => new ItemWindow(this, i).Show(this)));
+
+            Button newMail = new Button { Dock = DockStyle.Bottom, Text = "New mail" };
+            newMail.Click += (s, e) => ((Outlook.MailItem)app.CreateItem(Outlook.OlItemType.olMailItem)).Display();
+            list.Format += (s, e) => { var i = (Outlook.OutlookItem)e.ListItem; e.Value = i.Parent.Name + ": " + i.ConversationTopic + (i.Categories == "" ? "" : "  [" + i.Categories + "]"); };
+            list.SelectedIndexChanged += (s, e) => { explorer.ClearSelection(); foreach (object o in list.SelectedItems) explorer.AddToSelection(o); ShowButton(); };
+            list.DoubleClick += (s, e) => (list.SelectedItem as Outlook.OutlookItem)?.Display();
+            button.Click += (s, e) => { Press(explorer.CommandBars); Reload(); };
+            Controls.AddRange(new Control[] { list, button, newMail });
+            FormClosing += (s, e) => { addIn.OnBeginShutdown(ref custom); addIn.OnDisconnection(Extensibility.ext_DisconnectMode.ext_dm_HostShutdown, ref custom); app.Quit(); };
+            Reload();
+        }
+
+        /// <summary>A received mail with an attachment from a contact, the contact, a task, a call and a meeting.</summary>
+        static void AddItems(Outlook.NameSpace ns)
+        {
+            Outlook.MailItem mail = (Outlook.MailItem)ns.GetDefaultFolder(Outlook.OlDefaultFolders.olFolderInbox).Items.Add();
+            mail.Subject = "Order 1042"; mail.Body = "Hello,\nplease find our order 1042 attached.\nAnna";
+            mail.SenderName = "Anna Berg"; mail.SenderEmailAddress = "anna.berg@example.com"; mail.To = "Sales <sales@example.com>";
+            mail.Sent = true; mail.SentOn = mail.ReceivedTime = DateTime.Now.AddHours(-2);
+            string file = Path.Combine(Path.GetTempPath(), "order-1042.txt");
+            File.WriteAllText(file, "10 x pallet wrap\n2 x label printer\n");
+            mail.Attachments.Add(file);
+            mail.Save();
+            Outlook.ContactItem c = (Outlook.ContactItem)ns.GetDefaultFolder(Outlook.OlDefaultFolders.olFolderContacts).Items.Add();
+            c.FirstName = "Anna"; c.LastName = "Berg"; c.Email1Address = "anna.berg@example.com"; c.CompanyName = "Berg Logistics"; c.BusinessTelephoneNumber = "+46 8 555 0142";
+            c.Save();
+            Outlook.TaskItem t = (Outlook.TaskItem)ns.GetDefaultFolder(Outlook.OlDefaultFolders.olFolderTasks).Items.Add();
+            t.Subject = "Confirm order 1042"; t.Body = "Check stock, then confirm to Anna."; t.DueDate = DateTime.Today.AddDays(2);
+            t.Save();
+            Outlook.MAPIFolder cal = ns.GetDefaultFolder(Outlook.OlDefaultFolders.olFolderCalendar);
+            foreach (string s in new[] { "Call Anna about delivery|Phone Calls", "Delivery planning with Berg Logistics|" })
+            {
+                Outlook.AppointmentItem a = (Outlook.AppointmentItem)cal.Items.Add();
+                a.Subject = s.Split('|')[0]; a.Categories = s.Split('|')[1];
+                a.Start = DateTime.Today.AddDays(1).AddHours(10); a.Duration = 30;
+                a.Save();
+            }
+        }
+
+        /// <summary>The explorer lists Inbox, Sent Items, Contacts, Tasks and Calendar.</summary>
+        void Reload()
+        {
+            object[] selected = list.SelectedItems.Cast<object>().ToArray();
+            list.Items.Clear();
+            foreach (var f in new[] { Outlook.OlDefaultFolders.olFolderInbox, Outlook.OlDefaultFolders.olFolderSentMail, Outlook.OlDefaultFolders.olFolderContacts,
+                Outlook.OlDefaultFolders.olFolderTasks, Outlook.OlDefaultFolders.olFolderCalendar })
+                foreach (object o in app.Session.GetDefaultFolder(f).Items) list.Items.Add(o);
+            foreach (object o in selected.Where(list.Items.Contains)) list.SetSelected(list.Items.IndexOf(o), true);
+            ShowButton();
+        }
+
+        /// <summary>Calls the add-in's method that the ribbon markup names.</summary>
+        internal object Callback(string name, params object[] args) => addIn.GetType().GetMethod(name).Invoke(addIn, args);
+
+        /// <summary>The button's label: from getLabel with a ribbon, else the caption of the add-in's command-bar button.</summary>
+        internal string Label(CommandBars bars) => ribbonButton != null ? (string)Callback((string)ribbonButton.Attribute("getLabel"), (object)null)
+            : bars["Standard"].Controls.OfType<CommandBarButton>().Select(b => b.Caption).FirstOrDefault() ?? "";
+
+        /// <summary>Presses the add-in's button: its onAction with a ribbon, else a click on its command-bar button.</summary>
+        internal void Press(CommandBars bars)
+        {
+            if (ribbonButton != null) Callback((string)ribbonButton.Attribute("onAction"), (object)null);
+            else bars["Standard"].Controls.OfType<CommandBarButton>().FirstOrDefault()?.Execute();
+        }
+
+        void ShowButton() { button.Text = Label(explorer.CommandBars); }
+
+        public void Invalidate() { ShowButton(); foreach (ItemWindow w in OwnedForms.OfType<ItemWindow>()) w.ShowButton(); }
+        public void InvalidateControl(string ControlID) { if (ControlID == (string)ribbonButton?.Attribute("id")) Invalidate(); }
+
+        /// <summary>An inspector: the item's fields, the add-in's button and, for an unsent mail, Send.</summary>
+        class ItemWindow : Form
+        {
+            readonly Host host;
+            readonly Outlook.Inspector inspector;
+            readonly Button button = new Button { Dock = DockStyle.Top, Height = 32 };
+
+            public ItemWindow(Host host, Outlook.Inspector inspector)
+            {
+                this.host = host; this.inspector = inspector;
+                Outlook.OutlookItem item = (Outlook.OutlookItem)inspector.CurrentItem;
+                Outlook.MailItem mail = item as Outlook.MailItem;
+                Text = (item.Subject == "" ? "Untitled" : item.Subject) + " - " + (mail == null ? item.MessageClass : "Message");
+                StartPosition = FormStartPosition.Manual; Left = 600; Width = 480; Height = 320;
+                bool edit = mail != null && !mail.Sent;
+                TextBox to = new TextBox { Dock = DockStyle.Top, Text = mail?.To ?? "", ReadOnly = !edit, TabIndex = 0 }, subject = new TextBox { Dock = DockStyle.Top, Text = item.Subject, ReadOnly = !edit, TabIndex = 1 };
+                TextBox body = new TextBox { Dock = DockStyle.Fill, Multiline = true, Text = item.Body.Replace("\n", "\r\n"), ReadOnly = !edit, TabIndex = 2 };
+                Button close = new Button { Dock = DockStyle.Bottom, Text = "Close" };
+                close.Click += (s, e) => Close();
+                Label info = new Label { Dock = DockStyle.Top, Text = mail == null ? "" : edit ? "To, subject and text:" : "From: " + mail.SenderName + " <" + mail.SenderEmailAddress + ">   Attachments: "
+                    + string.Join(", ", mail.Attachments.Cast<Outlook.Attachment>().Select(a => a.FileName)) };
+                Controls.AddRange(new Control[] { body, subject, to, info, button, close });
+                Action apply = () => { if (edit) { mail.To = to.Text; mail.Subject = subject.Text; mail.Body = body.Text; } };
+                if (edit)
+                {
+                    Button send = new Button { Dock = DockStyle.Bottom, Text = "Send" };
+                    send.Click += (s, e) => { apply(); mail.Send(); Close(); };
+                    Controls.Add(send);
+                }
+                button.Click += (s, e) => { apply(); host.Press(inspector.CommandBars); ShowButton(); host.Reload(); };
+                FormClosed += (s, e) => { if (host.app.Inspectors.Cast<Outlook.Inspector>().Contains(inspector)) inspector.Close(Outlook.OlInspectorClose.olSave); host.Reload(); };
+                ShowButton();
+            }
+
+            public void ShowButton() { button.Text = host.Label(inspector.CommandBars); }
+        }
+    }
+}
