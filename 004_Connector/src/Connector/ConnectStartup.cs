@@ -70,6 +70,8 @@ namespace Connector
             if (disconnectMode != Extensibility.ext_DisconnectMode.ext_dm_HostShutdown && sugarButton != null)
                 OnBeginShutdown(ref custom);
             syncScheduler.Stop();
+            if (myInspectors != null)
+                myInspectors.NewInspector -= new Outlook.InspectorsEvents_NewInspectorEventHandler(myInspectors_NewInspector);
             Microsoft.Win32.SystemEvents.PowerModeChanged -= new Microsoft.Win32.PowerModeChangedEventHandler(SystemEvents_PowerModeChanged);
             applicationObject = null;
         }

@@ -308,12 +308,13 @@ namespace Microsoft.Office.Interop.Outlook
         public NameSpace Session => parent.ns;
         public Inspector GetInspector => inspector ?? _Application.inspectors.Add(this);
 
-        /// <summary>Stores the item in its folder; the first save gives it its EntryID.</summary>
+        /// <summary>Stores the item in its folder; the first save gives it its EntryID. The modification time has whole seconds, as Outlook's.</summary>
         public void Save()
         {
             if (EntryID == null) { EntryID = _NameSpace.NewId(); Session.items[EntryID] = this; }
             if (!parent.list.Contains(this)) parent.list.Add(this);
-            LastModificationTime = DateTime.Now;
+            DateTime now = DateTime.Now;
+            LastModificationTime = now.AddTicks(-(now.Ticks % TimeSpan.TicksPerSecond));
         }
 
         public void Close(OlInspectorClose SaveMode)
