@@ -8,8 +8,8 @@ namespace VALRABEX.AddIn
 {
     /// <summary>
     /// Shows why a licence is needed and the state of the licence for the CRM address and user.
-    /// Request Trial sends the trial request; Purchase sends the PRO request with the details typed
-    /// in the box.
+    /// Request Trial sends the trial request; Purchase sends the PRO request for the context's
+    /// CRM user with the details typed in the box.
     /// </summary>
     public class LicenseInfo : System.Windows.Forms.Form
     {
@@ -20,6 +20,7 @@ namespace VALRABEX.AddIn
         private System.Windows.Forms.TextBox textBoxDetails;
         private System.Windows.Forms.Button buttonPurchase;
         private System.Windows.Forms.Button buttonClose;
+        private ToolContext tc;
         private string url;
         private string login;
 
@@ -38,6 +39,7 @@ namespace VALRABEX.AddIn
         {
             InitializeComponent();
             Loc.Localize(this, this.GetType().Name);
+            this.tc = tc;
             this.url = url;
             this.login = login;
             // The licences GMLicenseManager.SharedInstance has loaded; a negative value means no
@@ -55,7 +57,7 @@ namespace VALRABEX.AddIn
 
         private void buttonPurchase_Click(object sender, EventArgs e)
         {
-            AddInUtils.RequestProLicense(url, login, textBoxDetails.Text);
+            AddInUtils.PurchaseLicense(tc, textBoxDetails.Text);
         }
 
         private void InitializeComponent()
