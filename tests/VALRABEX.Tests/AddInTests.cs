@@ -35,6 +35,7 @@ namespace VALRABEX.Tests
 
             public Host(bool ribbon)
             {
+                App.Session.SetProfileUser("Sales <sales@example.com>");
                 Explorer = App.Explorers.Add(App.Session.GetDefaultFolder(Outlook.OlDefaultFolders.olFolderInbox));
                 Explorer.Activate();
                 AddIn = new Connector.Connect();
@@ -172,6 +173,7 @@ namespace VALRABEX.Tests
 
                     Assert.Equal(new[] { "LorroRia Add-In" }, Archiving(mail.Send));
                     DataItem email = Records(h.Context, "Emails", "name = 'J7 delivery'").Single();
+                    Assert.Equal("sales@example.com", email["from_addr"]);
                     Assert.Equal(new[] { anna }, h.Context.SugarWrapper.Impl.GetRelationships("Emails", email.Id, "Contacts", ""));
                     Assert.Equal("Sent Items", mail.Parent.Name);
                     Assert.Null(h.AddIn.GetActiveItem());

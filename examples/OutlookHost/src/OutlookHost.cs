@@ -35,6 +35,7 @@ namespace OutlookHost
             Text = "Inbox - Outlook (example host)";
             Width = 560; Height = 360;
             Outlook.NameSpace ns = app.GetNamespace("MAPI");
+            ns.SetProfileUser("Tom Hall <tom.hall@example.com>");
             AddItems(ns);
             explorer = app.Explorers.Add(ns.GetDefaultFolder(Outlook.OlDefaultFolders.olFolderInbox));
             explorer.Activate();

@@ -105,6 +105,10 @@ namespace Microsoft.Office.Interop.Outlook
         internal static string NewId() => Guid.NewGuid().ToString("N").ToUpperInvariant();
 
         public Folders Folders { get; }
+        /// <summary>The profile's user; without one named by the host, the logged-on name and no address.</summary>
+        public Recipient CurrentUser { get; private set; } = new Recipient(null, Environment.UserName, (int)OlMailRecipientType.olOriginator);
+        /// <summary>The host's part: names the profile's user, as "Name &lt;address&gt;".</summary>
+        public void SetProfileUser(string User) { CurrentUser = new Recipient(null, User, (int)OlMailRecipientType.olOriginator); }
         /// <summary>The MAPI session object; here the session itself.</summary>
         public object MAPIOBJECT => this;
 
@@ -380,9 +384,11 @@ namespace Microsoft.Office.Interop.Outlook
         public string ReceivedByEntryID { get; set; } = "";
         public string ReceivedOnBehalfOfEntryID { get; set; } = "";
 
-        /// <summary>Raises Send; unless cancelled the mail is sent, moved to Sent Items and its window closed.</summary>
+        /// <summary>Takes the profile's user as sender if none is set, raises Send; unless cancelled the mail is sent, moved to Sent Items and its window closed.</summary>
         public void Send()
         {
+            if (string.IsNullOrEmpty(SenderName)) SenderName = Session.CurrentUser.Name;
+            if (string.IsNullOrEmpty(SenderEmailAddress)) SenderEmailAddress = Session.CurrentUser.Address;
             if (!RaiseSend()) return;
             Sent = true;
             SentOn = DateTime.Now;

@@ -142,7 +142,8 @@ namespace Redemption
     /// <summary>The user the Outlook session is logged on as.</summary>
     public class SafeCurrentUser : AddressEntry
     {
-        public SafeCurrentUser() : base(null, null, null) => throw new NotImplementedException("The Outlook stand-in has no NameSpace.CurrentUser to read.");
+        public SafeCurrentUser() : this(new Outlook.Application().Session.CurrentUser) { }
+        SafeCurrentUser(Outlook.Recipient u) : base(u.Name, u.Address, u) { }
     }
 
     public interface IMAPIUtils
