@@ -73,16 +73,7 @@ namespace VALRABEX.B.Sugar
 		/// <summary>How many last selected CRM items are remembered.</summary>
 		public const int MaxLastItems = 20;
 
-		public static string SettingsFolder
-		{
-			get
-			{
-				return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
-					Common.Locale.ml.ml_string("AddinSettingsFolderName", "LorroRia"));
-			}
-		}
-
-		public static string SettingsFile { get { return Path.Combine(SettingsFolder, "SugarSettings.xml"); } }
+		public static string SettingsFile { get { return Path.Combine(ResMgr.SettingsFolder, "SugarSettings.xml"); } }
 
 		/// <summary>
 		/// Reads the stored settings into this object; without a file the defaults stay.
@@ -101,7 +92,7 @@ namespace VALRABEX.B.Sugar
 
 		public void Save()
 		{
-			Directory.CreateDirectory(SettingsFolder);
+			Directory.CreateDirectory(ResMgr.SettingsFolder);
 			using (Stream st = File.Create(SettingsFile))
 				new XmlSerializer(typeof(SugarSettings)).Serialize(st, this);
 		}

@@ -42,6 +42,18 @@ namespace VALRABEX.Common
         }
 
         /// <summary>
+        /// The add-in's settings folder in the user's application data.
+        /// </summary>
+        public static string SettingsFolder
+        {
+            get
+            {
+                return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
+                    Locale.ml.ml_string("AddinSettingsFolderName", "LorroRia"));
+            }
+        }
+
+        /// <summary>
         /// The full path of a file of the tool: the user's copy in the settings folder of the
         /// application data when there is one, else the one beside the assemblies. A backslash
         /// in fileName separates folders.
@@ -49,8 +61,7 @@ namespace VALRABEX.Common
         public static string ResolvePath(string fileName)
         {
             fileName = fileName.Replace('\\', Path.DirectorySeparatorChar);
-            string user = Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
-                Locale.ml.ml_string("AddinSettingsFolderName", "LorroRia")), fileName);
+            string user = Path.Combine(SettingsFolder, fileName);
             if (File.Exists(user))
                 return user;
             return Path.Combine(Path.GetDirectoryName(typeof(ResMgr).Assembly.Location), fileName);

@@ -19,8 +19,8 @@ namespace VALRABEX.Tests
         /// <summary>Places a licence file where the add-in looks for it and starts the context.</summary>
         static ToolContext WithLicenseFile(string xml)
         {
-            string path = Path.Combine(SugarSettings.SettingsFolder, "LorroRiaLicense.xml");
-            Directory.CreateDirectory(SugarSettings.SettingsFolder);
+            string path = Path.Combine(ResMgr.SettingsFolder, "LorroRiaLicense.xml");
+            Directory.CreateDirectory(ResMgr.SettingsFolder);
             if (xml == null) File.Delete(path); else File.WriteAllText(path, xml);
             return TestUtil.NewContext();
         }

@@ -1,7 +1,6 @@
 using System;
 using System.Data.SQLite;
 using System.IO;
-using VALRABEX.Common.Locale;
 
 namespace VALRABEX.Common.Sync
 {
@@ -16,8 +15,7 @@ namespace VALRABEX.Common.Sync
 
         public SQLiteAdapter()
         {
-            string fld = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
-                ml.ml_string("AddinSettingsFolderName", "LorroRia"));
+            string fld = ResMgr.SettingsFolder;
             Directory.CreateDirectory(fld);
             conn = new SQLiteConnection("Data Source=" + Path.Combine(fld, "Synch.db") + ";Version=3");
             conn.Open();
