@@ -680,10 +680,9 @@ EvteRen.exe -dir:o2s -module:Meetings -s:synchSugarSkipCategories=Private -s:for
                     }
                     else
                     {
-
-                        // This branch only prints a message and then falls through to return 0, so
-                        // Main does not print the usage text for it.
                         SetConsoleStatus("Unknown '-dir'. Expecting 'o2s' or 's2o'. Nothing to synchronize.");
+                        outlookAdapter.Finish();
+                        return -1;
                     };
                     outlookAdapter.Finish();
                 }

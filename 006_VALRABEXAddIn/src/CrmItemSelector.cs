@@ -671,11 +671,9 @@ namespace VALRABEX.AddIn
             if (sender is MenuItem)
             {
                 MenuItem mi = sender as MenuItem;
-                Common.Model.CrmSearchInfo[] sio = AddInUtils.AddInImpl.ToolContext.CrmWrapper.GetSearchInfo();
-                // The clicked menu item's position indexes a fresh GetSearchInfo result. This
-                // relies on the menu holding one entry per module, in the same order and count as
-                // that array, with the separator and Copy entries after them.
-                Common.Model.CrmSearchInfo csi = sio[mi.Index];
+                // The menu holds one entry per module node, in the same order, with the separator
+                // and Copy entries after them.
+                Common.Model.CrmSearchInfo csi = (Common.Model.CrmSearchInfo)this.treeViewSearch.Nodes[mi.Index].Tag;
                 // select maching item //
                 TreeNode tn = this.treeViewSearch.SelectedNode;
                 if (tn != null)

@@ -645,7 +645,7 @@ namespace VALRABEX.AddIn.Sugar.Office
 			{   // revert on error
 				// Edits made in memory, including a newly set password, are dropped. The form
 				// keeps showing the typed and normalized values.
-				ToolContext.CrmOptions = LoadSettings();
+				ToolContext.AddInOptions = ToolContext.CrmOptions = LoadSettings();
 			}
 			else
 			{

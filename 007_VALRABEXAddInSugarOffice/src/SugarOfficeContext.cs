@@ -126,12 +126,12 @@ namespace VALRABEX.AddIn.Sugar.Office
         public override bool InitConnections (bool silent)
         {
             SugarWrapperImplSoap sw = SugarWrapper.Impl as SugarWrapperImplSoap;
+            RepositoryInfo.knownRepositories["Outlook"] = RepositoryInfo.Load(this, "Outlook");
+            RepositoryInfo.knownRepositories["Sugar"] = RepositoryInfo.Load(this, "Sugar");
             if (!sw.IsConnected())
             {
                 log.Debug("Initializing connections");
                 (AddInWrapper as SugarOfficeAddIn).Connect(null, silent);
-                RepositoryInfo.knownRepositories["Outlook"] = RepositoryInfo.Load(this, "Outlook");
-                RepositoryInfo.knownRepositories["Sugar"] = RepositoryInfo.Load(this, "Sugar");
                 return sw.IsConnected();
             }
             else

@@ -120,6 +120,9 @@ namespace VALRABEX.B.Sugar
 			return Session;
 		}
 
+		/// <summary>The client, taken after Sess(): a new login makes a new one.</summary>
+		sugarsoap Client { get { Sess(); return Soap; } }
+
 		/// <summary>The field values of an entry by name.</summary>
 		public static Hashtable Values(entry_value e)
 		{
@@ -134,14 +137,14 @@ namespace VALRABEX.B.Sugar
 
 		public get_entry_list_result GetEntryList(string module, string query, string orderBy, int offset, string[] fields, int max, bool deleted)
 		{
-			get_entry_list_result r = Soap.get_entry_list(Sess(), module, query ?? "", orderBy ?? "", offset, fields ?? new string[0], max, deleted ? 1 : 0);
+			get_entry_list_result r = Client.get_entry_list(Session, module, query ?? "", orderBy ?? "", offset, fields ?? new string[0], max, deleted ? 1 : 0);
 			Check(r.error);
 			return r;
 		}
 
 		public int GetEntriesCount(string module, string query, bool deleted)
 		{
-			get_entries_count_result r = Soap.get_entries_count(Sess(), module, query ?? "", deleted ? 1 : 0);
+			get_entries_count_result r = Client.get_entries_count(Session, module, query ?? "", deleted ? 1 : 0);
 			Check(r.error);
 			return r.result_count;
 		}
@@ -149,7 +152,7 @@ namespace VALRABEX.B.Sugar
 		/// <summary>The record's values, null when there is none (or it is deleted).</summary>
 		public Hashtable GetEntry(string module, string id)
 		{
-			get_entry_result r = Soap.get_entry(Sess(), module, id, new string[0]);
+			get_entry_result r = Client.get_entry(Session, module, id, new string[0]);
 			Check(r.error);
 			if (r.entry_list == null || r.entry_list.Length == 0)
 				return null;
@@ -164,7 +167,7 @@ namespace VALRABEX.B.Sugar
 			foreach (DictionaryEntry e in values)
 				if (e.Value != null)
 					l.Add(new name_value("" + e.Key, e.Value is DateTime ? ((DateTime)e.Value).ToString("yyyy-MM-dd HH:mm:ss") : "" + e.Value));
-			set_entry_result r = Soap.set_entry(Sess(), module, l.ToArray());
+			set_entry_result r = Client.set_entry(Session, module, l.ToArray());
 			Check(r.error);
 			return r.id;
 		}
@@ -176,13 +179,13 @@ namespace VALRABEX.B.Sugar
 			v.module1_id = id1;
 			v.module2 = module2;
 			v.module2_id = id2;
-			return Soap.set_relationship(Sess(), v);
+			return Client.set_relationship(Session, v);
 		}
 
 		/// <summary>Ids of the relModule records related to the record.</summary>
 		public string[] GetRelationships(string module, string id, string relModule, string query)
 		{
-			get_relationships_result r = Soap.get_relationships(Sess(), module, id, relModule, query ?? "", 0);
+			get_relationships_result r = Client.get_relationships(Session, module, id, relModule, query ?? "", 0);
 			Check(r.error);
 			List<string> ids = new List<string>();
 			if (r.ids != null)
@@ -197,14 +200,14 @@ namespace VALRABEX.B.Sugar
 			n.id = noteId;
 			n.filename = fileName;
 			n.file = Convert.ToBase64String(data);
-			set_entry_result r = Soap.set_note_attachment(Sess(), n);
+			set_entry_result r = Client.set_note_attachment(Session, n);
 			Check(r.error);
 			return r.id;
 		}
 
 		public document_revision GetDocumentRevision(string revisionId)
 		{
-			return_document_revision r = Soap.get_document_revision(Sess(), revisionId);
+			return_document_revision r = Client.get_document_revision(Session, revisionId);
 			Check(r.error);
 			return r.document_revision;
 		}
@@ -212,7 +215,7 @@ namespace VALRABEX.B.Sugar
 		/// <summary>Adds the revision (its id: the document's) and makes it current; returns the revision's id.</summary>
 		public string SetDocumentRevision(document_revision rev)
 		{
-			set_entry_result r = Soap.set_document_revision(Sess(), rev);
+			set_entry_result r = Client.set_document_revision(Session, rev);
 			Check(r.error);
 			return r.id;
 		}

@@ -58,19 +58,14 @@ namespace VALRABEX.Common
     /// </summary>
     public interface BackendWrapper
     {
-        string Name { get; set; }
         void InitCrmItemFromEmail(CrmItem item, MailItemInfo mail);
     }
 
     /// <summary>
-    /// The host add-in's services that take the tool context.
+    /// The host add-in; its callers reach it as its own class.
     /// </summary>
     public interface AddInWrapper
     {
-        Hashtable ShowPopupPicker(ToolContext tc, string moduleName);
-        MailItemInfo InitEmailDataItem(ToolContext tc, object item, bool sent, bool includeAttachments);
-        bool ArchiveAttachment(ToolContext tc, MailAttachmentInfo attachment);
-        void OpenAttachment(ToolContext tc, MailAttachmentInfo attachment);
     }
 
     /// <summary>
@@ -79,7 +74,6 @@ namespace VALRABEX.Common
     public interface IAddInImpl
     {
         ToolContext ToolContext { get; set; }
-        CrmWrapper CrmWrapper { get; }
         CrmWrapperAddIn CrmWrapperAddIn { get; }
         CrmWrapperDocuments CrmWrapperDocuments { get; }
         bool Connect(IWin32Window parent, bool silent);

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Windows.Forms;
 using SugarArchiveFile;
 using VALRABEX.AddIn;
+using VALRABEX.AddIn.DTP;
 using VALRABEX.AddIn.Sugar.Office;
 using VALRABEX.B.Sugar;
 using VALRABEX.Common;
@@ -101,6 +102,42 @@ namespace VALRABEX.Tests
                 Assert.False(Module(s, "Accounts").Nodes[0].Checked);
                 Assert.True(TestUtil.Field<Button>(d, "archive").Enabled);
                 d.Close();
+            }
+        }
+
+        /// <summary>Selects the node and clicks the entry of the selector's context menu.</summary>
+        static string[] Related(CrmItemSelector s, TreeNode node, string entry)
+        {
+            TestUtil.Field<TreeView>(s, "treeViewSearch").SelectedNode = node;
+            TestUtil.Field<ContextMenu>(s, "contextMenuFindRelated").MenuItems.Cast<MenuItem>().First(m => m.Text == entry).PerformClick();
+            return Module(s, "Contacts").Nodes.Cast<TreeNode>().Select(n => n.Text).ToArray();
+        }
+
+        [Fact]
+        public void RelatedRecordsFromTheContextMenuFillTheModuleOfTheClickedEntry()
+        {
+            using (CrmServer crm = new CrmServer())
+            {
+                SugarOfficeContext ctx = Seeded(crm);
+                string err, bo = ctx.SugarWrapper.SaveItem("Contacts", new Hashtable { { "first_name", "Bo" }, { "last_name", "Lund" } });
+                string cy = ctx.SugarWrapper.SaveItem("Contacts", new Hashtable { { "first_name", "Cy" }, { "last_name", "Lund" } });
+                ctx.SugarWrapper.RelateTo("Contacts", bo, "Contacts", cy, out err);
+                ArchiveDocument d = new ArchiveDocument(new[] { NewFile("a.txt", "a") }, null, null, null, true);
+                CrmItemSelector s = Shown(d);
+                Search(s, "Acme");
+                TreeNode acme = Module(s, "Accounts").Nodes[0];
+                ctx.SugarWrapper.RelateTo("Accounts", ((CrmItemInfo)acme.Tag).id, "Contacts", bo, out err);
+                Assert.Equal(new[] { "Bo Lund" }, Related(s, acme, "Contacts..."));
+                d.Close();
+
+                // a plain document's selector shows Contacts alone, and its one entry asks for Contacts
+                TemplateContacts t = new TemplateContacts(NewFile("b.txt", "b").FullName, new CrmItemInfo[0], false);
+                t.Show();
+                s = TestUtil.Field<CrmItemSelector>(t, "sugarItemSelector");
+                TestUtil.Field<ListView>(s, "listViewModules").Items[0].Checked = true;
+                Search(s, "Bo");
+                Assert.Equal(new[] { "Cy Lund" }, Related(s, Module(s, "Contacts").Nodes[0], "Contacts..."));
+                t.Close();
             }
         }
 

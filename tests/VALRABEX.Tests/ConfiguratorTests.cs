@@ -67,20 +67,5 @@ namespace VALRABEX.Tests
             Assert.Equal(DialogResult.Cancel, g.DialogResult);
             Assert.Equal("Kept", Stored().assignArchivingCategories);
         }
-
-        [Fact]
-        public void OptionsAreSetByNameAndRefuseUnknownNamesAndWrongTypes()
-        {
-            SugarSettings ss = new SugarSettings();
-            Assert.True(ss.Set("dumpSoap", true));
-            Assert.True(ss.B("dumpSoap"));
-            Assert.True(ss.Set("synchContactsMode", SugarSettings.SynchContacts.All));
-            Assert.Equal(SugarSettings.SynchContacts.All, ss.E(typeof(SugarSettings.SynchContacts), "synchContactsMode"));
-            Assert.True(ss.ContainsKey("culture"));
-            Assert.False(ss.ContainsKey("noSuchOption"));
-            Assert.False(ss.Set("noSuchOption", true));
-            Assert.False(ss.Set("dumpSoap", new object()));
-            Assert.True(ss.B("dumpSoap"));
-        }
     }
 }

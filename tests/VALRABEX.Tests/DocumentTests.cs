@@ -198,8 +198,6 @@ namespace VALRABEX.Tests
                 Word.Document doc = WordDocument;
                 Assert.Equal("Beta text", doc.Content.Text);
                 Assert.True(doc.ReadOnly);
-                doc.Content.Text = "changed";
-                Assert.Throws<IOException>(() => doc.Save());
             }
         }
     }

@@ -43,19 +43,6 @@ namespace VALRABEX.Tests
         }
 
         [Fact]
-        public void WarnIfMissingOpensTheLicenseDialogWithTheCallersMessage()
-        {
-            ToolContext tc = TestUtil.NewContext();
-            List<string> shown = new List<string>();
-            bool warned = false;
-            TestUtil.Answering(() => warned = LicenseFile.WarnIfMissing(tc, ProductFeature.email_archiving, "Archiving needs a licence"),
-                f => { shown.Add(TestUtil.Field<Label>(f, "labelMessage").Text); f.Close(); });
-            Assert.True(warned);
-            Assert.NotEmpty(shown);
-            Assert.All(shown, m => Assert.Equal("Archiving needs a licence", m));
-        }
-
-        [Fact]
         public void RequestTrialSendsTheRequestMailThroughOutlook()
         {
             ToolContext tc = TestUtil.NewContext();

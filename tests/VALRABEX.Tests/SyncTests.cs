@@ -119,7 +119,7 @@ namespace VALRABEX.Tests
                     Assert.Equal("High", task["priority"]);
                     Assert.Equal(new DateTime(2030, 3, 5, 17, 0, 0).ToUniversalTime().ToString("yyyy-MM-dd HH:mm:ss"), task["date_due"]);
 
-                    foreach (string[] wrong in new[] { new[] { "-module:Tasks" }, new[] { "-dir:s2o" }, new[] { "-module:Tasks", "-dir:s2o", "-s:forceFullSync" }, new[] { "-module:Tasks", "-dir:s2o", "-s:noSuchOption=1" } })
+                    foreach (string[] wrong in new[] { new[] { "-module:Tasks" }, new[] { "-dir:s2o" }, new[] { "-module:Tasks", "-dir:s2o", "-s:forceFullSync" }, new[] { "-module:Tasks", "-dir:s2o", "-s:noSuchOption=1" }, new[] { "-module:Tasks", "-dir:sideways" } })
                     {
                         Assert.NotEqual(0, Main(wrong, out output));
                         Assert.Contains("Command Line usage instructions", output);
@@ -224,7 +224,7 @@ namespace VALRABEX.Tests
         }
 
         [Fact]
-        public void WithoutALicenceTheSyncStopsAtTheThirdItemAndShowsTheLicenceDialog()
+        public void WithoutALicenceTheSyncStopsAfterTheThirdItemAndShowsTheLicenceDialog()
         {
             using (CrmServer crm = new CrmServer())
             {
@@ -237,7 +237,7 @@ namespace VALRABEX.Tests
                     List<string> shown = new List<string>();
                     TestUtil.Answering(() => TestUtil.Click(f, "buttonSynchContactsOutlook2Sugar"),
                         d => { shown.Add(TestUtil.Field<Label>(d, "labelMessage").Text); d.Close(); });
-                    Assert.Equal(2, Crm(ctx, "Contacts").Count);
+                    Assert.Equal(3, Crm(ctx, "Contacts").Count);
                     Assert.NotEmpty(shown);
                     Assert.All(shown, m => Assert.StartsWith("In free version synchronization is limited to 3 items", m));
                     f.Close();

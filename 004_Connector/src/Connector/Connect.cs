@@ -224,7 +224,7 @@ namespace Connector
                     OnStartupComplete(ref custom);
                 }
 
-                // This subscription is never removed in this class. The handler reconnects the CRM
+                // OnDisconnection removes this subscription. The handler reconnects the CRM
                 // session after the machine resumes.
                 Microsoft.Win32.SystemEvents.PowerModeChanged += new Microsoft.Win32.PowerModeChangedEventHandler(SystemEvents_PowerModeChanged);
             }

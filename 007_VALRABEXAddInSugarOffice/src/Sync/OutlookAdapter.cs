@@ -171,7 +171,7 @@ namespace VALRABEX.AddIn.Sugar.Office.Sync
 			{
 				log.Debug("Releasing namespace");
 				if(olNs!=null)
-					if (System.Runtime.InteropServices.Marshal.IsComObject(olNs)) System.Runtime.InteropServices.Marshal.ReleaseComObject(olNs);
+					System.Runtime.InteropServices.Marshal.ReleaseComObject (olNs);
 			}catch(Exception e)
 			{
 				log.Debug("Problem releasing namespace: ",e);
@@ -180,7 +180,7 @@ namespace VALRABEX.AddIn.Sugar.Office.Sync
 			{
 				log.Debug("Releasing application");
 				if(olApp!=null)
-					if (System.Runtime.InteropServices.Marshal.IsComObject(olApp)) System.Runtime.InteropServices.Marshal.ReleaseComObject(olApp);
+					System.Runtime.InteropServices.Marshal.ReleaseComObject (olApp);
 			}catch(Exception e)
 			{
 				log.Debug("Problem releasing application",e);
@@ -237,9 +237,9 @@ namespace VALRABEX.AddIn.Sugar.Office.Sync
 					try
 					{
 						if(folder!=null)
-							if (System.Runtime.InteropServices.Marshal.IsComObject(folder)) System.Runtime.InteropServices.Marshal.ReleaseComObject(folder);
+							System.Runtime.InteropServices.Marshal.ReleaseComObject(folder);
 						if(folderItems!=null)
-							if (System.Runtime.InteropServices.Marshal.IsComObject(folderItems)) System.Runtime.InteropServices.Marshal.ReleaseComObject(folderItems);
+							System.Runtime.InteropServices.Marshal.ReleaseComObject(folderItems);
 
 					}
 					catch (Exception){}
@@ -415,7 +415,7 @@ namespace VALRABEX.AddIn.Sugar.Office.Sync
 										BindingFlags.InvokeMethod,	null,
 										oItem,
 										objArgs);
-					if (System.Runtime.InteropServices.Marshal.IsComObject(oItem)) System.Runtime.InteropServices.Marshal.ReleaseComObject(oItem);
+					System.Runtime.InteropServices.Marshal.ReleaseComObject(oItem);
 				} catch (Exception){}
 			}
 			catch (Exception e) {
@@ -462,7 +462,7 @@ namespace VALRABEX.AddIn.Sugar.Office.Sync
 			{
 				try
 				{
-					if (System.Runtime.InteropServices.Marshal.IsComObject(sOItem)) System.Runtime.InteropServices.Marshal.ReleaseComObject(sOItem);
+					System.Runtime.InteropServices.Marshal.ReleaseComObject (sOItem);
 				} catch (Exception){}
 			}
 		}
@@ -692,7 +692,7 @@ namespace VALRABEX.AddIn.Sugar.Office.Sync
 					BindingFlags.InvokeMethod,	null,
 					objItem,
 					new object[]{Microsoft.Office.Interop.Outlook.OlInspectorClose.olDiscard});
-				if (System.Runtime.InteropServices.Marshal.IsComObject(objItem)) System.Runtime.InteropServices.Marshal.ReleaseComObject(objItem);
+				System.Runtime.InteropServices.Marshal.ReleaseComObject(objItem);
 				}catch (Exception e) {
 					log.Error("Error retrieving Outlook item",e);
 				}
@@ -703,7 +703,7 @@ namespace VALRABEX.AddIn.Sugar.Office.Sync
 					folderItems,
 					null);
 			}
-			if (System.Runtime.InteropServices.Marshal.IsComObject(folderItems)) System.Runtime.InteropServices.Marshal.ReleaseComObject(folderItems);
+			System.Runtime.InteropServices.Marshal.ReleaseComObject(folderItems);
 			folderItems=null;
 			
 			}catch (Exception e) {
@@ -1218,7 +1218,7 @@ namespace VALRABEX.AddIn.Sugar.Office.Sync
 							}
 							try
 							{
-								if (System.Runtime.InteropServices.Marshal.IsComObject(rc)) System.Runtime.InteropServices.Marshal.ReleaseComObject(rc);
+								System.Runtime.InteropServices.Marshal.ReleaseComObject (rc);
 							} catch (Exception){}
 						}
 						if(data.Length>0)

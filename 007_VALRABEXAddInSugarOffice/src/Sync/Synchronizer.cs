@@ -252,9 +252,7 @@ namespace VALRABEX.AddIn.Sugar.Office.Sync
 
                 DataItem toItem = null;
 
-                // Without the licence feature the loop stops when the third item is reached, so at
-                // most two items are synced.
-                if (i >= 3 && LicenseFile.WarnIfMissing(ToolContext, ProductFeature.email_archiving, "In free version synchronization is limited to 3 items only. Request trial or permanent license to proceed.\n\nYou can request trial license by using 'Request Trial License...' button in the 'Settings' dialog."))
+                if (i > 3 && LicenseFile.WarnIfMissing(ToolContext, ProductFeature.email_archiving, "In free version synchronization is limited to 3 items only. Request trial or permanent license to proceed.\n\nYou can request trial license by using 'Request Trial License...' button in the 'Settings' dialog."))
                     break;
 
                 if (toItemId != null && toItemId.Length > 0)

@@ -83,12 +83,9 @@ namespace Microsoft.Office.Core
     {
         public string Caption { get; set; } = "";
         public string Tag { get; set; } = "";
-        public string TooltipText { get; set; } = "";
         public string Parameter { get; set; } = "";
-        public string OnAction { get; set; } = "";
         public bool Visible { get; set; } = true;
         public bool Enabled { get; set; } = true;
-        public bool BeginGroup { get; set; }
         internal CommandBarControls Owner;
         public void Delete(object Temporary = null) { Owner?.Remove(this); Owner = null; }
     }

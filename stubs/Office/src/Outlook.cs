@@ -412,26 +412,19 @@ namespace Microsoft.Office.Interop.Outlook
         internal _ContactItem() : base("IPM.Contact") { }
 
         public string FirstName { get; set; } = "";
-        public string MiddleName { get; set; } = "";
         public string LastName { get; set; } = "";
-        /// <summary>First, middle and last name, unless set on its own.</summary>
+        /// <summary>First and last name, unless set on its own.</summary>
         public string FullName
         {
-            get { return full ?? string.Join(" ", new[] { FirstName, MiddleName, LastName }.Where(s => !string.IsNullOrEmpty(s))); }
+            get { return full ?? string.Join(" ", new[] { FirstName, LastName }.Where(s => !string.IsNullOrEmpty(s))); }
             set { full = value; }
         }
         public override string ConversationTopic => FullName;
         public string Title { get; set; } = "";
-        public string Suffix { get; set; } = "";
-        public string NickName { get; set; } = "";
         public string CompanyName { get; set; } = "";
         public string Department { get; set; } = "";
         public string JobTitle { get; set; } = "";
-        public string ManagerName { get; set; } = "";
-        public string AssistantName { get; set; } = "";
-        public string AssistantTelephoneNumber { get; set; } = "";
         public string BusinessTelephoneNumber { get; set; } = "";
-        public string Business2TelephoneNumber { get; set; } = "";
         public string BusinessFaxNumber { get; set; } = "";
         public string HomeTelephoneNumber { get; set; } = "";
         public string MobileTelephoneNumber { get; set; } = "";
@@ -446,12 +439,6 @@ namespace Microsoft.Office.Interop.Outlook
         public string HomeAddressState { get; set; } = "";
         public string HomeAddressPostalCode { get; set; } = "";
         public string HomeAddressCountry { get; set; } = "";
-        public string OtherAddressStreet { get; set; } = "";
-        public string OtherAddressCity { get; set; } = "";
-        public string OtherAddressState { get; set; } = "";
-        public string OtherAddressPostalCode { get; set; } = "";
-        public string OtherAddressCountry { get; set; } = "";
-        public string WebPage { get; set; } = "";
         public DateTime Birthday { get; set; } = None;
         /// <summary>Setting an address sets its type: SMTP for an Internet address, EX otherwise.</summary>
         public string Email1Address { get { return email1; } set { email1 = value ?? ""; Email1AddressType = AddressType(email1); } }
@@ -468,33 +455,11 @@ namespace Microsoft.Office.Interop.Outlook
 
     public class _TaskItem : OutlookItem
     {
-        OlTaskStatus status;
         internal _TaskItem() : base("IPM.Task") { }
 
         public DateTime StartDate { get; set; } = None;
         public DateTime DueDate { get; set; } = None;
-        public DateTime DateCompleted { get; set; } = None;
-        /// <summary>Completing a task makes it 100% done, completed today unless a date is set.</summary>
-        public OlTaskStatus Status
-        {
-            get { return status; }
-            set
-            {
-                status = value;
-                if (value != OlTaskStatus.olTaskComplete) return;
-                PercentComplete = 100;
-                if (DateCompleted == None) DateCompleted = DateTime.Today;
-            }
-        }
-        public bool Complete
-        {
-            get { return status == OlTaskStatus.olTaskComplete; }
-            set { if (value) Status = OlTaskStatus.olTaskComplete; else if (Complete) Status = OlTaskStatus.olTaskNotStarted; }
-        }
-        public int PercentComplete { get; set; }
-        public string Owner { get; set; } = "";
-        public bool ReminderSet { get; set; }
-        public DateTime ReminderTime { get; set; } = None;
+        public OlTaskStatus Status { get; set; }
     }
 
     public class TaskItem : _TaskItem { internal TaskItem() { } }
@@ -508,14 +473,7 @@ namespace Microsoft.Office.Interop.Outlook
         /// <summary>Minutes from Start to End; setting it moves End.</summary>
         public int Duration { get { return (int)(End - Start).TotalMinutes; } set { End = Start.AddMinutes(value); } }
         public string Location { get; set; } = "";
-        public bool AllDayEvent { get; set; }
-        public OlMeetingStatus MeetingStatus { get; set; }
-        public string Organizer { get; set; } = "";
-        public bool ReminderSet { get; set; }
-        public int ReminderMinutesBeforeStart { get; set; }
         public Recipients Recipients { get; }
-        public string RequiredAttendees { get { return Recipients.Names(1); } set { Recipients.SetNames(1, value); } }
-        public string OptionalAttendees { get { return Recipients.Names(2); } set { Recipients.SetNames(2, value); } }
     }
 
     public class AppointmentItem : _AppointmentItem { internal AppointmentItem() { } }

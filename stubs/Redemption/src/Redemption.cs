@@ -1,11 +1,9 @@
 // Stands in for Redemption, the library that reads and sends Outlook items through MAPI without
 // Outlook's security prompts. Each Safe* object wraps an item of the Outlook stand-in; MAPI
-// properties (Fields) are read from the wrapped object unless one was set, which is then kept
-// per Outlook object.
+// properties (Fields) are read from the wrapped object.
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Runtime.CompilerServices;
 using Outlook = Microsoft.Office.Interop.Outlook;
 
 namespace Redemption
@@ -27,14 +25,10 @@ namespace Redemption
     {
         internal const int PR_SENDER_ADDRTYPE = 0x0C1E001E, PR_ADDRTYPE = 0x3002001E, PR_SMTP_ADDRESS = 0x39FE001E,
             PR_REPLY_RECIPIENT_NAMES = 0x0050001E;
-        static readonly ConditionalWeakTable<object, Dictionary<int, object>> stores = new ConditionalWeakTable<object, Dictionary<int, object>>();
-
-        internal abstract object Owner { get; }
         /// <summary>The value the wrapped object gives for the tag; null when it has no such property.</summary>
         internal abstract object Derived(int tag);
 
-        public object get_Fields(int PropTag) => stores.GetOrCreateValue(Owner).TryGetValue(PropTag, out object v) ? v : Derived(PropTag);
-        public void set_Fields(int PropTag, object Value) { stores.GetOrCreateValue(Owner)[PropTag] = Value; }
+        public object get_Fields(int PropTag) => Derived(PropTag);
 
         /// <summary>SMTP for an Internet address, EX (directory) for any other, empty for none.</summary>
         internal static string AddressType(string a) => string.IsNullOrEmpty(a) ? "" : a.Contains("@") ? "SMTP" : "EX";
@@ -47,7 +41,6 @@ namespace Redemption
         object item;
         /// <summary>The wrapped Outlook item; given another Safe item, the item that one wraps.</summary>
         public object Item { get { return item; } set { item = value is SafeItem s ? s.Item : value; } }
-        internal override object Owner => item;
         internal override object Derived(int tag) => null;
     }
 
@@ -61,7 +54,7 @@ namespace Redemption
         public string ReplyRecipientNames => get_Fields(PR_REPLY_RECIPIENT_NAMES) as string ?? "";
         public string Body => Mail.Body;
         public SafeRecipients Recipients => new SafeRecipients(Mail.Recipients);
-        public AddressEntry Sender => new AddressEntry(Mail.SenderName, Mail.SenderEmailAddress, Mail);
+        public AddressEntry Sender => new AddressEntry(Mail.SenderName, Mail.SenderEmailAddress);
         /// <summary>Sends through the Outlook item: its Send event fires and it goes to Sent Items.</summary>
         public void Send() { Mail.Send(); }
         internal override object Derived(int tag) => tag == PR_SENDER_ADDRTYPE ? AddressType(Mail.SenderEmailAddress) : null;
@@ -70,7 +63,7 @@ namespace Redemption
     public class SafeMeetingItem : SafeItem
     {
         Outlook.MeetingItem Meeting => (Outlook.MeetingItem)Item;
-        public AddressEntry Sender => new AddressEntry(Meeting.SenderName, Meeting.SenderEmailAddress, Meeting);
+        public AddressEntry Sender => new AddressEntry(Meeting.SenderName, Meeting.SenderEmailAddress);
         internal override object Derived(int tag) => tag == PR_SENDER_ADDRTYPE ? AddressType(Meeting.SenderEmailAddress) : null;
     }
 
@@ -122,20 +115,17 @@ namespace Redemption
         public string Address => r.Address;
         public int Type => r.Type;
         public bool Resolve(bool ShowDialog) => r.Resolve();
-        public AddressEntry AddressEntry => new AddressEntry(r.Name, r.Address, r);
-        internal override object Owner => r;
+        public AddressEntry AddressEntry => new AddressEntry(r.Name, r.Address);
         internal override object Derived(int tag) => EntryField(tag, r.Address);
     }
 
     public class AddressEntry : MAPIProps
     {
-        readonly object owner;
-        internal AddressEntry(string name, string address, object owner) { Name = name; Address = address; this.owner = owner; }
+        internal AddressEntry(string name, string address) { Name = name; Address = address; }
 
         public string Name { get; }
         public string Address { get; }
         public string Type => AddressType(Address);
-        internal override object Owner => owner;
         internal override object Derived(int tag) => EntryField(tag, Address);
     }
 
@@ -143,7 +133,7 @@ namespace Redemption
     public class SafeCurrentUser : AddressEntry
     {
         public SafeCurrentUser() : this(new Outlook.Application().Session.CurrentUser) { }
-        SafeCurrentUser(Outlook.Recipient u) : base(u.Name, u.Address, u) { }
+        SafeCurrentUser(Outlook.Recipient u) : base(u.Name, u.Address) { }
     }
 
     public interface IMAPIUtils
