@@ -1,3 +1,4 @@
+using System;
 using System.Collections;
 using System.Linq;
 using System.Windows.Forms;
@@ -52,6 +53,7 @@ namespace VALRABEX.Tests
                 ConnectionSettings f = new ConnectionSettings();
                 f.Show();
                 Assert.Equal(crm.Address, TestUtil.Field<TextBox>(f, "textBoxURL").Text);
+                TestUtil.Field<TextBox>(f, "textBoxURL").Text = new UriBuilder(crm.Address) { Port = 1 }.ToString(); // nothing listens there
                 TestUtil.Field<TextBox>(f, "textBoxPassword").Text = "bad";
                 TestUtil.Field<CheckBox>(f, "checkBoxWinmailDat").Checked = true;
                 // a refused connect opens the dialog once more (modal): the user cancels it
@@ -68,6 +70,9 @@ namespace VALRABEX.Tests
                 SugarSettings now = (SugarSettings)ctx.CrmOptions;
                 Assert.Equal("admin", now.PlainPassword());
                 Assert.False(now.winmailProtection);
+                Assert.False(ctx.AddInOptions.B("winmailProtection"));
+                // the next call logs in again with the stored settings, and goes to their address
+                Assert.Equal(0, ctx.CrmWrapper.GetItemsCount("Contacts", DateTime.MinValue, false, ""));
                 Assert.Equal("admin", Stored().PlainPassword());
                 Assert.False(Stored().winmailProtection);
 
