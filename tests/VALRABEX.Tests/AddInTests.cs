@@ -280,6 +280,7 @@ namespace VALRABEX.Tests
                 Assert.Equal("<>Sugar [----]", b.Caption);
                 Assert.Equal("", ((IRibbonExtensibility)old.AddIn).GetCustomUI("Microsoft.Outlook.Explorer"));
                 old.Select(linked);
+                Assert.Equal("<>Sugar [Acme]", b.Caption);
                 TestUtil.Answering(b.Execute, f => f.Close());
                 Assert.Equal("<>Sugar [Acme]", b.Caption);
                 old.Dispose();

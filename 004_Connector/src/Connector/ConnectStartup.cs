@@ -13,9 +13,11 @@ namespace Connector
     /// </summary>
     public partial class Connect
     {
+        private Outlook.Explorer myExplorer;
+
         /// <summary>
-        /// Tracks opened mails, adds the legacy command bar button when the host asked for no
-        /// ribbon, and starts the sync scheduler.
+        /// Tracks opened mails and the explorer's selection (for the caption), adds the legacy
+        /// command bar button when the host asked for no ribbon, and starts the sync scheduler.
         /// </summary>
         private void OnStartupCompleteImpl(ref System.Array custom)
         {
@@ -26,6 +28,8 @@ namespace Connector
             {
                 myInspectors = (Outlook.InspectorsClass)outlookApp.Inspectors;
                 myInspectors.NewInspector += new Outlook.InspectorsEvents_NewInspectorEventHandler(myInspectors_NewInspector);
+                myExplorer = outlookApp.ActiveExplorer();
+                myExplorer.SelectionChange += new Outlook.ExplorerEvents_10_SelectionChangeEventHandler(UpdateCaption);
             }
 
             if (!HasRibbon)
@@ -72,6 +76,8 @@ namespace Connector
             syncScheduler.Stop();
             if (myInspectors != null)
                 myInspectors.NewInspector -= new Outlook.InspectorsEvents_NewInspectorEventHandler(myInspectors_NewInspector);
+            if (myExplorer != null)
+                myExplorer.SelectionChange -= new Outlook.ExplorerEvents_10_SelectionChangeEventHandler(UpdateCaption);
             Microsoft.Win32.SystemEvents.PowerModeChanged -= new Microsoft.Win32.PowerModeChangedEventHandler(SystemEvents_PowerModeChanged);
             applicationObject = null;
         }

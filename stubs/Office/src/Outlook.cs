@@ -669,9 +669,13 @@ namespace Microsoft.Office.Interop.Outlook
             owner.list.Remove((Explorer)this);
             if (owner.Active == this) owner.Active = owner.list.LastOrDefault();
         }
-        public void AddToSelection(object Item) { Selection.list.Add(Item); }
-        public void ClearSelection() { Selection.list.Clear(); }
+        public void AddToSelection(object Item) { Selection.list.Add(Item); SelectionChange?.Invoke(); }
+        public void ClearSelection() { Selection.list.Clear(); SelectionChange?.Invoke(); }
+        /// <summary>Raised when the selection changes: by AddToSelection and ClearSelection.</summary>
+        public event ExplorerEvents_10_SelectionChangeEventHandler SelectionChange;
     }
+
+    public delegate void ExplorerEvents_10_SelectionChangeEventHandler();
 
     public class Explorer : _Explorer { internal Explorer(Explorers owner) : base(owner) { } }
 
