@@ -17,6 +17,7 @@ using VALRABEX.B.Sugar;
 using VALRABEX.Common.Model;
 using Xunit;
 using Outlook = Microsoft.Office.Interop.Outlook;
+using Word = Microsoft.Office.Interop.Word;
 
 namespace VALRABEX.Tests
 {
@@ -236,6 +237,43 @@ namespace VALRABEX.Tests
                     foreach (SynchronizedActivityInfo i in infos)
                         Assert.Equal(new[] { i.SugarId }, h.Context.SugarWrapper.Impl.GetRelationships("Accounts", acme, i.SugarItemType, ""));
                 }
+            }
+        }
+
+        [Fact]
+        public void Job4TheButtonInWordArchivesTheOpenDocumentAsANoteToItsLinkedRecord()
+        {
+            using (CrmServer crm = new CrmServer())
+            {
+                string anna = Seed(crm, "anna.j4@example.com");
+                string file = Path.Combine(Path.GetTempPath(), "j4-offer.doc");
+                File.WriteAllText(file, "Offer J4 for Anna");
+                // Word as the example host plays it: the document open, the add-in loaded, no ribbon
+                Word.Application word = new Word.Application();
+                object name = file, m = Missing.Value;
+                Word.Document doc = word.Documents.Open(ref name, ref m, ref m, ref m, ref m, ref m, ref m, ref m, ref m, ref m, ref m, ref m, ref m, ref m, ref m, ref m);
+                foreach (var p in new[] { ("SugarItem", "Anna Berg"), ("SugarId", anna), ("SugarType", "Contacts") })
+                    OfficeSupport.setPropertyWord(doc, p.Item1, p.Item2);
+                Connector.Connect addIn = new Connector.Connect();
+                Array custom = new object[0];
+                addIn.OnConnection(word, Extensibility.ext_ConnectMode.ext_cm_Startup, null, ref custom);
+                addIn.OnStartupComplete(ref custom);
+                CommandBarButton b = word.CommandBars["Standard"].Controls.OfType<CommandBarButton>().Single();
+                Assert.Equal("<>Sugar [Anna Berg]", b.Caption);
+
+                List<string> shown = new List<string>();
+                TestUtil.Answering(b.Execute, f =>
+                {
+                    if (!(f is ArchiveDocument)) { shown.Add(f.Text); f.DialogResult = DialogResult.OK; }
+                    else if (!shown.Contains("archive")) { shown.Add("archive"); f.BeginInvoke((Action)(() => TestUtil.Click(f, "archive"))); }
+                });
+                Assert.Equal(new[] { "archive", "Finished archiving" }, shown);
+                DataItem note = Records(addIn.SugarOfficeContext, "Notes", "parent_id = '" + anna + "'").Single();
+                Assert.Equal("j4-offer", note.Name);
+                Assert.Equal("Offer J4 for Anna", File.ReadAllText(Path.Combine(crm.Db + ".upload", note.Id)));
+                addIn.OnBeginShutdown(ref custom);
+                addIn.OnDisconnection(Extensibility.ext_DisconnectMode.ext_dm_HostShutdown, ref custom);
+                Assert.Empty(word.CommandBars["Standard"].Controls);
             }
         }
 

@@ -3,6 +3,8 @@
 // (IDTExtensibility2), takes its ribbon markup (IRibbonExtensibility) and calls the callbacks the
 // markup names, shows the explorer with the add-in's button and a window for each opened item.
 // With --no-ribbon it is an Outlook without ribbon: the add-in adds command-bar buttons instead.
+// With --word FILE, --excel FILE or --access FILE it is that program (stand-in) with FILE open:
+// a window with the document's name and the add-in's button.
 using System;
 using System.IO;
 using System.Linq;
@@ -10,28 +12,66 @@ using System.Windows.Forms;
 using System.Xml.Linq;
 using Microsoft.Office.Core;
 using Outlook = Microsoft.Office.Interop.Outlook;
+using Word = Microsoft.Office.Interop.Word;
+using Excel = Microsoft.Office.Interop.Excel;
+using Access = Microsoft.Office.Interop.Access;
 
 namespace OutlookHost
 {
-    /// <summary>The explorer window; also the ribbon the add-in gets in its onLoad callback.</summary>
+    /// <summary>The explorer window (or the document's); also the ribbon the add-in gets in its onLoad callback.</summary>
     class Host : Form, IRibbonUI
     {
-        readonly Outlook.Application app = new Outlook.Application();
+        readonly Outlook.Application app;
         readonly Connector.Connect addIn = new Connector.Connect();
         readonly Outlook.Explorer explorer;
+        readonly CommandBars bars;
         readonly ListBox list = new ListBox { Dock = DockStyle.Fill, SelectionMode = SelectionMode.MultiExtended, FormattingEnabled = true };
         readonly Button button = new Button { Dock = DockStyle.Top, Height = 32 };
-        readonly XElement ribbonButton;
+        XElement ribbonButton;
         Array custom = new object[0];
 
         [STAThread]
         static void Main(string[] args)
         {
-            Application.Run(new Host(!args.Contains("--no-ribbon")));
+            bool ribbon = !args.Contains("--no-ribbon");
+            int i = Array.FindIndex(args, a => a == "--word" || a == "--excel" || a == "--access");
+            Application.Run(i < 0 ? new Host(ribbon) : new Host(args[i].Substring(2), args[i + 1], ribbon));
+        }
+
+        /// <summary>Word, Excel or Access (kind) with the file open: its name and the add-in's button.</summary>
+        Host(string kind, string file, bool ribbon)
+        {
+            object application;
+            if (kind == "word")
+            {
+                Word.Application word = new Word.Application();
+                object name = file, m = System.Reflection.Missing.Value;
+                word.Documents.Open(ref name, ref m, ref m, ref m, ref m, ref m, ref m, ref m, ref m, ref m, ref m, ref m, ref m, ref m, ref m, ref m);
+                application = word; bars = word.CommandBars;
+            }
+            else if (kind == "excel")
+            {
+                Excel.Application excel = new Excel.Application();
+                excel.Workbooks.Open(file);
+                application = excel; bars = excel.CommandBars;
+            }
+            else
+            {
+                Access.Application access = new Access.Application();
+                access.OpenCurrentDatabase(file);
+                application = access; bars = access.CommandBars;
+            }
+            string program = char.ToUpper(kind[0]) + kind.Substring(1);
+            Text = Path.GetFileName(file) + " - " + program + " (example host)";
+            Width = 480; Height = 160;
+            LoadAddIn(application, "Microsoft." + program + (kind == "word" ? ".Document" : kind == "excel" ? ".Workbook" : ".Database"), ribbon);
+            button.Click += (s, e) => { Press(bars); ShowButton(); };
+            Controls.AddRange(new Control[] { new Label { Dock = DockStyle.Fill, Text = Path.GetFullPath(file) }, button });
         }
 
         Host(bool ribbon)
         {
+            app = new Outlook.Application();
             Text = "Inbox - Outlook (example host)";
             Width = 560; Height = 360;
             Outlook.NameSpace ns = app.GetNamespace("MAPI");
@@ -39,15 +79,8 @@ namespace OutlookHost
             AddItems(ns);
             explorer = app.Explorers.Add(ns.GetDefaultFolder(Outlook.OlDefaultFolders.olFolderInbox));
             explorer.Activate();
-
-            addIn.OnConnection(app, Extensibility.ext_ConnectMode.ext_cm_Startup, null, ref custom);
-            if (ribbon)
-            {
-                XElement ui = XElement.Parse(((IRibbonExtensibility)addIn).GetCustomUI("Microsoft.Outlook.Explorer"));
-                ribbonButton = ui.Descendants().First(e => e.Name.LocalName == "button");
-                Callback((string)ui.Attribute("onLoad"), this);
-            }
-            addIn.OnStartupComplete(ref custom);
+            bars = explorer.CommandBars;
+            LoadAddIn(app, "Microsoft.Outlook.Explorer", ribbon);
             app.Inspectors.NewInspector += i => BeginInvoke((Action)(() => new ItemWindow(this, i).Show(this)));
 
             Button newMail = new Button { Dock = DockStyle.Bottom, Text = "New mail" };
@@ -55,10 +88,25 @@ namespace OutlookHost
             list.Format += (s, e) => { var i = (Outlook.OutlookItem)e.ListItem; e.Value = i.Parent.Name + ": " + i.ConversationTopic + (i.Categories == "" ? "" : "  [" + i.Categories + "]"); };
             list.SelectedIndexChanged += (s, e) => { explorer.ClearSelection(); foreach (object o in list.SelectedItems) explorer.AddToSelection(o); ShowButton(); };
             list.DoubleClick += (s, e) => (list.SelectedItem as Outlook.OutlookItem)?.Display();
-            button.Click += (s, e) => { Press(explorer.CommandBars); Reload(); };
+            button.Click += (s, e) => { Press(bars); Reload(); };
             Controls.AddRange(new Control[] { list, button, newMail });
-            FormClosing += (s, e) => { addIn.OnBeginShutdown(ref custom); addIn.OnDisconnection(Extensibility.ext_DisconnectMode.ext_dm_HostShutdown, ref custom); app.Quit(); };
+            FormClosing += (s, e) => app.Quit();
             Reload();
+        }
+
+        /// <summary>Loads the add-in (OnConnection, the ribbon unless without, OnStartupComplete); unloads it on close.</summary>
+        void LoadAddIn(object application, string ribbonId, bool ribbon)
+        {
+            addIn.OnConnection(application, Extensibility.ext_ConnectMode.ext_cm_Startup, null, ref custom);
+            if (ribbon)
+            {
+                XElement ui = XElement.Parse(((IRibbonExtensibility)addIn).GetCustomUI(ribbonId));
+                ribbonButton = ui.Descendants().First(e => e.Name.LocalName == "button");
+                Callback((string)ui.Attribute("onLoad"), this);
+            }
+            addIn.OnStartupComplete(ref custom);
+            ShowButton(true);
+            FormClosing += (s, e) => { addIn.OnBeginShutdown(ref custom); addIn.OnDisconnection(Extensibility.ext_DisconnectMode.ext_dm_HostShutdown, ref custom); };
         }
 
         /// <summary>A received mail with an attachment from a contact, the contact, a task, a call and a meeting.</summary>
@@ -103,9 +151,13 @@ namespace OutlookHost
         /// <summary>Calls the add-in's method that the ribbon markup names.</summary>
         internal object Callback(string name, params object[] args) => addIn.GetType().GetMethod(name).Invoke(addIn, args);
 
-        /// <summary>The button's label: from getLabel with a ribbon, else the caption of the add-in's command-bar button.</summary>
-        internal string Label(CommandBars bars) => ribbonButton != null ? (string)Callback((string)ribbonButton.Attribute("getLabel"), (object)null)
-            : bars["Standard"].Controls.OfType<CommandBarButton>().Select(b => b.Caption).FirstOrDefault() ?? "";
+        /// <summary>
+        /// The button's label: with a ribbon, getLabel's answer when it is drawn (new, or invalidated),
+        /// else the label shown; without, the caption of the add-in's command-bar button.
+        /// </summary>
+        internal string Label(CommandBars bars, string shown, bool draw) => ribbonButton == null
+            ? bars["Standard"].Controls.OfType<CommandBarButton>().Select(b => b.Caption).FirstOrDefault() ?? ""
+            : draw ? (string)Callback((string)ribbonButton.Attribute("getLabel"), (object)null) : shown;
 
         /// <summary>Presses the add-in's button: its onAction with a ribbon, else a click on its command-bar button.</summary>
         internal void Press(CommandBars bars)
@@ -114,9 +166,9 @@ namespace OutlookHost
             else bars["Standard"].Controls.OfType<CommandBarButton>().FirstOrDefault()?.Execute();
         }
 
-        void ShowButton() { button.Text = Label(explorer.CommandBars); }
+        void ShowButton(bool draw = false) { button.Text = Label(bars, button.Text, draw); }
 
-        public void Invalidate() { ShowButton(); foreach (ItemWindow w in OwnedForms.OfType<ItemWindow>()) w.ShowButton(); }
+        public void Invalidate() { ShowButton(true); foreach (ItemWindow w in OwnedForms.OfType<ItemWindow>()) w.ShowButton(true); }
         public void InvalidateControl(string ControlID) { if (ControlID == (string)ribbonButton?.Attribute("id")) Invalidate(); }
 
         /// <summary>An inspector: the item's fields, the add-in's button and, for an unsent mail, Send.</summary>
@@ -150,10 +202,10 @@ namespace OutlookHost
                 }
                 button.Click += (s, e) => { apply(); host.Press(inspector.CommandBars); ShowButton(); host.Reload(); };
                 FormClosed += (s, e) => { if (host.app.Inspectors.Cast<Outlook.Inspector>().Contains(inspector)) inspector.Close(Outlook.OlInspectorClose.olSave); host.Reload(); };
-                ShowButton();
+                ShowButton(true);
             }
 
-            public void ShowButton() { button.Text = host.Label(inspector.CommandBars); }
+            public void ShowButton(bool draw = false) { button.Text = host.Label(inspector.CommandBars, button.Text, draw); }
         }
     }
 }
