@@ -112,16 +112,19 @@ namespace VALRABEX.B.Sugar
 				throw new SugarException(e);
 		}
 
-		/// <summary>The session; when there is none (a connect was refused), logs in again with the settings now held.</summary>
-		string Sess()
+		/// <summary>
+		/// The client of the session; when there is none (a connect was refused), logs in again
+		/// with the settings now held, which makes a new client.
+		/// </summary>
+		sugarsoap Client
 		{
-			if (Session == null && !Connect())
-				throw new InvalidOperationException("Not connected to the CRM");
-			return Session;
+			get
+			{
+				if (Session == null && !Connect())
+					throw new InvalidOperationException("Not connected to the CRM");
+				return Soap;
+			}
 		}
-
-		/// <summary>The client, taken after Sess(): a new login makes a new one.</summary>
-		sugarsoap Client { get { Sess(); return Soap; } }
 
 		/// <summary>The field values of an entry by name.</summary>
 		public static Hashtable Values(entry_value e)
