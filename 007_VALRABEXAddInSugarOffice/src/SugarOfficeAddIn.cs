@@ -397,9 +397,9 @@ namespace VALRABEX.AddIn.Sugar.Office
 			string[] sCategories = new string[] { };
 
 			if (categories.IndexOf(",") >= 0)
-				sCategories = categories.Split(new char[] {','});
+				sCategories = categories.Split(new char[] {','}, StringSplitOptions.RemoveEmptyEntries);
 			else
-				sCategories = categories.Split(new char[] {';'});
+				sCategories = categories.Split(new char[] {';'}, StringSplitOptions.RemoveEmptyEntries);
 
 			statusHistory = "";
 			SynchronizedActivityInfoList mailInfos = new SynchronizedActivityInfoList();

@@ -140,7 +140,7 @@ namespace VALRABEX.AddIn.Sugar.Office.Sync
 			//Init callsCats
 			string outlookCalls=this.SugarSettings.outlookCallsCategories;
 			log.Debug("Initializing categories for Calls:"+outlookCalls);
-			callsCats=outlookCalls.Split(new char[] {',',';'});
+			callsCats=outlookCalls.Split(new char[] {',',';'}, StringSplitOptions.RemoveEmptyEntries);
 			log.Debug("Total categories for calls:"+callsCats.Length);
 
 			//Init outlook categories
@@ -336,11 +336,12 @@ namespace VALRABEX.AddIn.Sugar.Office.Sync
 					}
 				}
 				string sep=System.Globalization.CultureInfo.CurrentCulture.TextInfo.ListSeparator;
+				string outlookCats=this.outlookCats;
 				if(SkipFlag) {
 					log.Debug("Assigning call categories:"+callsCats.Length);
 					//Assigning call categories to exiting category info
 					foreach(string cat in callsCats) {
-						this.outlookCats+=sep+cat;
+						outlookCats+=sep+cat;
 					}
 					log.Debug("Outlook categories with calls:"+outlookCats);
 				}
@@ -834,18 +835,22 @@ namespace VALRABEX.AddIn.Sugar.Office.Sync
 						));
 					return res;
 				}
-				object[] args= new object[0];
-				object oItem=olNs.GetDefaultFolder(Microsoft.Office.Interop.Outlook.OlDefaultFolders.olFolderDeletedItems).Items.Find("[EntryID]=\""+entryId+"\"");
+				object[] args= new object[]{Microsoft.Office.Interop.Outlook.OlInspectorClose.olDiscard};
+				// Items.Find takes no [EntryID] filter, so the item is read by its id and its folder compared
+				object oItem=olNs.GetItemFromID(entryId);
+				object folder=oItem.GetType().InvokeMember("Parent",BindingFlags.GetProperty,null,oItem,null);
+				bool deleted=olNs.GetDefaultFolder(Microsoft.Office.Interop.Outlook.OlDefaultFolders.olFolderDeletedItems).EntryID==folder.GetType().InvokeMember("EntryID",BindingFlags.GetProperty,null,folder,null)+"";
 				if(oItem!=null) {
 					oItem.GetType().InvokeMember(
 								"Close",BindingFlags.InvokeMethod,	null,
 								oItem,
 								args);
 					if (System.Runtime.InteropServices.Marshal.IsComObject(oItem)) System.Runtime.InteropServices.Marshal.ReleaseComObject(oItem);
-					return true;
+					return deleted;
 				}
 			}
-			catch (Exception) {
+			catch (Exception e) {
+				log.Debug("IsItemDeleted: "+entryId,e);
 			}
 			return false;
 		}
@@ -1211,8 +1216,9 @@ namespace VALRABEX.AddIn.Sugar.Office.Sync
 								} else
 								{
 									recName=rc.Name;
-									bool removeEmail=recName.IndexOfAny(new char[] { '(', '<', '[' })>-1;
-									recName=recName.Substring(0,recName.Length-(removeEmail?1+1+recEmail.Length:0));
+									// only an address in brackets at the end, as in "Zoe Zeta (zoe@zeta.example)", is cut off
+									bool removeEmail=recName.IndexOfAny(new char[] { '(', '<', '[' })>-1 && recName.EndsWith(recEmail+recName[recName.Length-1], StringComparison.OrdinalIgnoreCase);
+									recName=recName.Substring(0,recName.Length-(removeEmail?1+1+recEmail.Length:0)).Trim();
 								}
 									data+=recName+"|"+recEmail+"|"+contactID+"\n";
 							}
