@@ -80,7 +80,7 @@ namespace VALRABEX.AddIn.Sugar.Office.Sync
         public bool Synch(DataItem fromItem, DataItem toParentItem, out string toItemId)
         {
             toItemId = null;
-            string modName = fromItem.Module.name;
+            string modName = fromItem == null ? null : fromItem.Module.name;
             log.Debug("Single Synch for module:" + modName);
             string repName = fromAdapter.RepositoryName + "2" + toAdapter.RepositoryName;
             // The sync key joins module, repositories and modifiers, for example "Tasks" +
@@ -97,64 +97,70 @@ namespace VALRABEX.AddIn.Sugar.Office.Sync
             ConversionRules cr = ci[modName, repName];
 
             SQLiteAdapter l_SQLiteAdapter = new SQLiteAdapter();
-            DateTime MaxTime = l_SQLiteAdapter.GetLastUpdate(sname);
-
-
-            OnStatus("Updating " + toAdapter.RepositoryName);
-
-            if (fromItem != null)
+            try
             {
-                DateTime old_modif;
-                old_modif = new DateTime();
-                DateTime new_modif;
-                new_modif = new DateTime();
-                string toItemIdTmp = l_SQLiteAdapter.FindPair(fromItem.Id, ref old_modif, ref new_modif);
+                DateTime MaxTime = l_SQLiteAdapter.GetLastUpdate(sname);
 
-                DataItem toItem = null;
 
-                if (toItemIdTmp != null && toItemIdTmp.Length > 0)
+                OnStatus("Updating " + toAdapter.RepositoryName);
+
+                if (fromItem != null)
                 {
-                    toItem = toAdapter.GetItemById(modName, toItemIdTmp);
-                    // A paired target that no longer exists has its pair row deleted and a new
-                    // target is created.
-                    if (toItem == null)
-                        l_SQLiteAdapter.DeleteId(toItemIdTmp);
-                }
-                if (toItem == null)
-                    toItem = new DataItem(toModule, null, DateTime.Now);
+                    DateTime old_modif;
+                    old_modif = new DateTime();
+                    DateTime new_modif;
+                    new_modif = new DateTime();
+                    string toItemIdTmp = l_SQLiteAdapter.FindPair(fromItem.Id, ref old_modif, ref new_modif);
 
+                    DataItem toItem = null;
 
-                // Fields not needing an id are applied before the first save; fields needing the
-                // target id are applied after it, since the id exists only then.
-                foreach (DestinationField df in cr.forFields)
-                {
-                    if (!df.requiresId)
-                        df.rule.Apply(df, toItem, fromItem);
-                }
-                toItem.parent = toParentItem;
-                toAdapter.SaveItem(toItem);
-
-                foreach (DestinationField df in cr.forFields)
-                {
-                    if (df.requiresId)
-                        df.rule.Apply(df, toItem, fromItem);
-                }
-
-                /*children*/
-                toItemId = toItem.Id;
-                string chitem;
-                if (fromItem.HasChildren())
-                    foreach (DataItem di in fromItem.children)
+                    if (toItemIdTmp != null && toItemIdTmp.Length > 0)
                     {
-                        Synch(di, toItem, out chitem);
+                        toItem = toAdapter.GetItemById(modName, toItemIdTmp);
+                        // A paired target that no longer exists has its pair row deleted and a new
+                        // target is created.
+                        if (toItem == null)
+                            l_SQLiteAdapter.DeleteId(toItemIdTmp);
                     }
-                /*children*/
+                    if (toItem == null)
+                        toItem = new DataItem(toModule, null, DateTime.Now);
 
-                l_SQLiteAdapter.RegisterPair(fromItem.Id, fromItem.LastModificationTime, toItem.Id, toItem.LastModificationTime);
-                log.Debug("Item synchronized:" + fromItem.Id + "/" + toItem.Id);
 
+                    // Fields not needing an id are applied before the first save; fields needing the
+                    // target id are applied after it, since the id exists only then.
+                    foreach (DestinationField df in cr.forFields)
+                    {
+                        if (!df.requiresId)
+                            df.rule.Apply(df, toItem, fromItem);
+                    }
+                    toItem.parent = toParentItem;
+                    toAdapter.SaveItem(toItem);
+
+                    foreach (DestinationField df in cr.forFields)
+                    {
+                        if (df.requiresId)
+                            df.rule.Apply(df, toItem, fromItem);
+                    }
+
+                    /*children*/
+                    toItemId = toItem.Id;
+                    string chitem;
+                    if (fromItem.HasChildren())
+                        foreach (DataItem di in fromItem.children)
+                        {
+                            Synch(di, toItem, out chitem);
+                        }
+                    /*children*/
+
+                    l_SQLiteAdapter.RegisterPair(fromItem.Id, fromItem.LastModificationTime, toItem.Id, toItem.LastModificationTime);
+                    log.Debug("Item synchronized:" + fromItem.Id + "/" + toItem.Id);
+
+                }
             }
-            l_SQLiteAdapter.Finish();
+            finally
+            {
+                l_SQLiteAdapter.Finish();
+            }
             OnStatus(modName + " synchronization finished");
             return true;
         }
@@ -205,115 +211,121 @@ namespace VALRABEX.AddIn.Sugar.Office.Sync
 
             SQLiteAdapter l_SQLiteAdapter = new SQLiteAdapter();
             DateTime MaxTime = GetDefaultLastUpdate(moduleFor);
-
             try
             {
-                // In full-sync mode the stored time is ignored and all items since the module
-                // default are fetched.
-                if (!SugarSettings.forceFullSync)
+
+                try
                 {
-                    MaxTime = l_SQLiteAdapter.GetLastUpdate(sname, MaxTime);
-                }
-                else
-                {
-                    log.Debug("fullsync mode is ON");
-                }
-            }
-            catch (Exception ex)
-            {
-                log.Error("Error reading last update time", ex);
-            }
-
-
-            Application.DoEvents();
-            // The start time, not the end time, is saved later, so changes made during the run are
-            // picked up next time.
-            DateTime UpdStarts = DateTime.Now;
-            
-            log.Debug("Last update:" + MaxTime + " update start:" + UpdStarts);
-
-            ArrayList changedItems = null;
-
-            changedItems = fromAdapter.GetItemsByType(moduleFor, "", MaxTime);
-
-            OnStatus("Updating " + toAdapter.RepositoryName);
-            int i = 0;
-            DataItem fromItem = null;
-            foreach (DataItem di in changedItems)
-            {
-                fromItem = di;
-                i++;
-                OnStatus("Synchronizing " + i + " of " + changedItems.Count);
-                
-                DateTime old_modif = new DateTime();
-                DateTime new_modif = new DateTime();
-
-                string toItemId = l_SQLiteAdapter.FindPair(fromItem.Id, ref old_modif, ref new_modif);
-
-                DataItem toItem = null;
-
-                if (i > 3 && LicenseFile.WarnIfMissing(ToolContext, ProductFeature.email_archiving, "In free version synchronization is limited to 3 items only. Request trial or permanent license to proceed.\n\nYou can request trial license by using 'Request Trial License...' button in the 'Settings' dialog."))
-                    break;
-
-                if (toItemId != null && toItemId.Length > 0)
-                {
-                    toItem = toAdapter.GetItemById(moduleTo, toItemId);
-                    // Items not modified since the last pairing are skipped, unless a full sync is
-                    // forced or the target has gone.
-                    if (!SugarSettings.forceFullSync && toItem != null && fromItem.LastModificationTime <= old_modif)
+                    // In full-sync mode the stored time is ignored and all items since the module
+                    // default are fetched.
+                    if (!SugarSettings.forceFullSync)
                     {
-                        log.Debug("Item didn't change since last update. Skipping (" + fromItem.LastModificationTime + "<" + old_modif + ")");
-                        continue;
+                        MaxTime = l_SQLiteAdapter.GetLastUpdate(sname, MaxTime);
+                    }
+                    else
+                    {
+                        log.Debug("fullsync mode is ON");
+                    }
+                }
+                catch (Exception ex)
+                {
+                    log.Error("Error reading last update time", ex);
+                }
+
+
+                Application.DoEvents();
+                // The start time, not the end time, is saved later, so changes made during the run are
+                // picked up next time.
+                DateTime UpdStarts = DateTime.Now;
+            
+                log.Debug("Last update:" + MaxTime + " update start:" + UpdStarts);
+
+                ArrayList changedItems = null;
+
+                changedItems = fromAdapter.GetItemsByType(moduleFor, "", MaxTime);
+
+                OnStatus("Updating " + toAdapter.RepositoryName);
+                int i = 0;
+                DataItem fromItem = null;
+                foreach (DataItem di in changedItems)
+                {
+                    fromItem = di;
+                    i++;
+                    OnStatus("Synchronizing " + i + " of " + changedItems.Count);
+                
+                    DateTime old_modif = new DateTime();
+                    DateTime new_modif = new DateTime();
+
+                    string toItemId = l_SQLiteAdapter.FindPair(fromItem.Id, ref old_modif, ref new_modif);
+
+                    DataItem toItem = null;
+
+                    if (i > 3 && LicenseFile.WarnIfMissing(ToolContext, ProductFeature.email_archiving, "In free version synchronization is limited to 3 items only. Request trial or permanent license to proceed.\n\nYou can request trial license by using 'Request Trial License...' button in the 'Settings' dialog."))
+                        break;
+
+                    if (toItemId != null && toItemId.Length > 0)
+                    {
+                        toItem = toAdapter.GetItemById(moduleTo, toItemId);
+                        // Items not modified since the last pairing are skipped, unless a full sync is
+                        // forced or the target has gone.
+                        if (!SugarSettings.forceFullSync && toItem != null && fromItem.LastModificationTime <= old_modif)
+                        {
+                            log.Debug("Item didn't change since last update. Skipping (" + fromItem.LastModificationTime + "<" + old_modif + ")");
+                            continue;
+                        }
+                        if (toItem == null)
+                            l_SQLiteAdapter.DeleteId(toItemId);
                     }
                     if (toItem == null)
-                        l_SQLiteAdapter.DeleteId(toItemId);
-                }
-                if (toItem == null)
-                    toItem = new DataItem(toModule, null, DateTime.Now);
+                        toItem = new DataItem(toModule, null, DateTime.Now);
 
-                // Dirty list entries are incomplete, so the full record is reloaded by id.
-                if (fromItem.Dirty)
-                {
-                    fromItem = fromAdapter.GetItemById(moduleFor, fromItem.Id);
-                }
+                    // Dirty list entries are incomplete, so the full record is reloaded by id.
+                    if (fromItem.Dirty)
+                    {
+                        fromItem = fromAdapter.GetItemById(moduleFor, fromItem.Id);
+                    }
                 
-                foreach (DestinationField df in cr.forFields)
-                {
-                    if (!df.requiresId)
-                        df.rule.Apply(df, toItem, fromItem);
-                }
-                toAdapter.SaveItem(toItem);
-
-                foreach (DestinationField df in cr.forFields)
-                {
-                    if (df.requiresId)
-                        df.rule.Apply(df, toItem, fromItem);
-                }
-
-                // A pair is registered only when both ids are non-empty.
-                if ((fromItem.Id ?? "").Length > 0) {
-                    if ((toItem.Id ?? "").Length > 0)
+                    foreach (DestinationField df in cr.forFields)
                     {
-                        l_SQLiteAdapter.RegisterPair(fromItem.Id, fromItem.LastModificationTime, toItem.Id, toItem.LastModificationTime);
+                        if (!df.requiresId)
+                            df.rule.Apply(df, toItem, fromItem);
                     }
-                }
-                log.Debug("Item synchronized:" + fromItem.Id + "/" + toItem.Id);
-                string chitem;
-                if (fromItem.HasChildren())
-                    foreach (DataItem child in fromItem.children)
+                    toAdapter.SaveItem(toItem);
+
+                    foreach (DestinationField df in cr.forFields)
                     {
-                        Synch(child, toItem, out chitem);    
+                        if (df.requiresId)
+                            df.rule.Apply(df, toItem, fromItem);
                     }
-                Application.DoEvents();
+
+                    // A pair is registered only when both ids are non-empty.
+                    if ((fromItem.Id ?? "").Length > 0) {
+                        if ((toItem.Id ?? "").Length > 0)
+                        {
+                            l_SQLiteAdapter.RegisterPair(fromItem.Id, fromItem.LastModificationTime, toItem.Id, toItem.LastModificationTime);
+                        }
+                    }
+                    log.Debug("Item synchronized:" + fromItem.Id + "/" + toItem.Id);
+                    string chitem;
+                    if (fromItem.HasChildren())
+                        foreach (DataItem child in fromItem.children)
+                        {
+                            Synch(child, toItem, out chitem);    
+                        }
+                    Application.DoEvents();
+                }
+
+                // The last-update time advances only when licensed, so unlicensed runs cannot mark
+                // items as synced.
+                if (!GMLicenseManager.IsFeatureMissing(ToolContext, ProductFeature.email_archiving))
+                {
+                            l_SQLiteAdapter.SetLastUpdate(UpdStarts, sname);
+                }
             }
-
-            // The last-update time advances only when licensed, so unlicensed runs cannot mark
-            // items as synced.
-            if (!GMLicenseManager.IsFeatureMissing(ToolContext, ProductFeature.email_archiving))
+            finally
             {
-                        l_SQLiteAdapter.SetLastUpdate(UpdStarts, sname);
+                l_SQLiteAdapter.Finish();
             }
-            l_SQLiteAdapter.Finish();
             OnStatus(modName + " synchronization finished");
             return true;
         }
