@@ -72,7 +72,7 @@ namespace VALRABEX.AddIn.Sugar.Office.Sync {
 			else if (name == "createContact4Appointment")
 			{
 				return ((int)ToolContext.CrmOptions.E(
-					typeof(SugarSettings.SynchContactsAccounts), "synchAttendeesO2SMode")
+					typeof(SugarSettings.SynchAttendeesO2SEnum), "synchAttendeesO2SMode")
 					== 2); /*Create*/
 			}
 			else if (name == "syncAttendees_o2s")
@@ -197,7 +197,7 @@ namespace VALRABEX.AddIn.Sugar.Office.Sync {
 				log.Debug("Rendering item: " + moduleName + "/" + id);
 			CrmItem item = new CrmItem(SugarOfficeAddIn.Singleton.ToolContext, moduleName, id);
 			item.Load();
-			string content = Util.ToHTMLTable(item, editCaption, numColumns, showCategories, false);
+			string content = Util.ToHTMLTable(item, editCaption, numColumns, showCategories, skipEmpty);
 			if (ConversionRules.VerboseRules)
 				log.Debug("Render result: " + ((content != null) ? content.Length : 0));
 
@@ -227,9 +227,9 @@ namespace VALRABEX.AddIn.Sugar.Office.Sync {
 
 			result = Source;
 
-			// Source line breaks are removed first, so the ".*" patterns below can match head,
+			// Source line breaks become spaces first, so the ".*" patterns below can match head,
 			// script and style blocks that span lines. Only tags add line breaks afterwards.
-			result = Regex.Replace(result, "[\r\n\f]", "", RegexOptions.IgnoreCase);
+			result = Regex.Replace(result, "[\r\n\f]", " ", RegexOptions.IgnoreCase);
 			
 			// Remove head section
 			result = Regex.Replace(result,
@@ -290,8 +290,7 @@ namespace VALRABEX.AddIn.Sugar.Office.Sync {
 			result = Regex.Replace(result, @"&lt;", "<", RegexOptions.IgnoreCase);
 			result = Regex.Replace(result, @"&gt;", ">", RegexOptions.IgnoreCase);
 			result = Regex.Replace(result, @"&nbsp;", " ", RegexOptions.IgnoreCase);
-			// "&quot;" becomes two double-quote characters, not one.
-			result = Regex.Replace(result, @"&quot;", @"""""", RegexOptions.IgnoreCase);
+			result = Regex.Replace(result, @"&quot;", @"""", RegexOptions.IgnoreCase);
 			// "&amp;" is decoded last, so "&amp;lt;" ends up as the literal "&lt;" rather than
 			// "<".
 			result = Regex.Replace(result, @"&amp;", "&", RegexOptions.IgnoreCase);
