@@ -570,7 +570,9 @@ namespace VALRABEX.AddIn.Sugar.Office
         /// </summary>
         private void SetCheckBoxWidth(CheckBox chb)
         {
-            SizeF size = chb.CreateGraphics().MeasureString(chb.Text, chb.Font);
+            SizeF size;
+            using (Graphics g = chb.CreateGraphics())
+                size = g.MeasureString(chb.Text, chb.Font);
             chb.Width = size.ToSize().Width + chb.Height;
         }
 		private void buttonConnect_Click(object sender, System.EventArgs e)
@@ -708,8 +710,8 @@ namespace VALRABEX.AddIn.Sugar.Office
 
         private void buttonLicenseInfo_Click(object sender, System.EventArgs e)
         {
-            LicenseInfo info = new LicenseInfo(ToolContext, this.textBoxURL.Text, this.textBoxUser.Text);
-            info.ShowDialog(this);
+            using (LicenseInfo info = new LicenseInfo(ToolContext, this.textBoxURL.Text, this.textBoxUser.Text))
+                info.ShowDialog(this);
         }
 
         private void checkBoxProxy_CheckedChanged(object sender, System.EventArgs e)
