@@ -279,5 +279,73 @@ namespace VALRABEX.Tests
                 });
             }
         }
+
+        [Fact]
+        public void WithTheCallCategoriesClearedMeetingsStayMeetingsWithEveryAttendee()
+        {
+            using (CrmServer crm = new CrmServer())
+            {
+                Outlook.MAPIFolder root = NewFolder();
+                Outlook.AppointmentItem meeting = (Outlook.AppointmentItem)root.Folders["Calendar"].Items.Add();
+                meeting.Subject = "Review";
+                meeting.Start = new DateTime(2030, 4, 2, 10, 0, 0);
+                meeting.Recipients.Add("Bo (Sales) Beta <bo@beta.example>");
+                meeting.Recipients.Add("Zoe Zeta <zoe@zeta.example>");
+                meeting.Save();
+                WithSettings(crm, root, ss => ss.synchAttendeesO2SMode = SugarSettings.SynchAttendeesO2SEnum.FindOrCreateContacts, ctx =>
+                {
+                    ContactSynchronizerForm f = Shown();
+                    TestUtil.Field<TextBox>(f, "textBoxCallCategories").Text = "";
+                    TestUtil.Click(f, "buttonSynchCallsOutlook2Sugar");
+                    Assert.Empty(Crm(ctx, "Calls"));
+                    TestUtil.Click(f, "buttonSynchMeetingsOutlook2Sugar");
+                    Assert.Equal("Review", Crm(ctx, "Meetings").Single().Name);
+                    Assert.Equal(new[] { "Bo (Sales) Beta", "Zoe Zeta" }, Crm(ctx, "Contacts").Select(c => c.Name).OrderBy(n => n));
+                    f.Close();
+                });
+            }
+        }
+
+        [Fact]
+        public void OneOutlookAdapterGivesCallCategoriesToCallsOnlyAndKnowsDeletedItems()
+        {
+            using (CrmServer crm = new CrmServer())
+            {
+                Outlook.MAPIFolder root = NewFolder();
+                WithSettings(crm, root, ss => { }, ctx =>
+                {
+                    foreach (string module in new[] { "Calls", "Meetings" })
+                        ctx.SugarWrapper.SaveItem(module, new Hashtable { { "name", module + " J9" }, { "date_start", "2030-04-01 09:00:00" },
+                            { "duration_hours", "1" }, { "duration_minutes", "0" }, { "assigned_user_id", ctx.SugarWrapper.Impl.UserId } });
+                    OutlookAdapter oa = new OutlookAdapter();
+                    SugarAdapter sa = new SugarAdapter(ctx);
+                    foreach (string module in new[] { "Calls", "Meetings" })
+                        new Synchronizer(RepositoryInfo.Get("Sugar"), sa, RepositoryInfo.Get("Outlook"), oa).Synch(module);
+                    Outlook.AppointmentItem[] calendar = root.Folders["Calendar"].Items.Cast<Outlook.AppointmentItem>().ToArray();
+                    Assert.Equal("Phone Calls", calendar.Single(a => a.Subject == "Calls J9").Categories);
+                    Assert.Equal("", calendar.Single(a => a.Subject == "Meetings J9").Categories);
+
+                    // a task in Deleted Items is deleted; one deleted for good syncs nothing
+                    Outlook.TaskItem kept = (Outlook.TaskItem)root.Folders["Tasks"].Items.Add(), gone = (Outlook.TaskItem)root.Folders["Tasks"].Items.Add();
+                    kept.Save();
+                    gone.Save();
+                    gone.Delete();
+                    Assert.True(oa.IsItemDeleted(gone.EntryID));
+                    Assert.False(oa.IsItemDeleted(kept.EntryID));
+                    gone.Delete();
+                    string id;
+                    Assert.True(new Synchronizer(RepositoryInfo.Get("Outlook"), oa, RepositoryInfo.Get("Sugar"), sa).Synch(oa.GetItemById("Tasks", gone.EntryID), null, out id));
+                    Assert.Null(id);
+                    Assert.Empty(Crm(ctx, "Tasks"));
+                    oa.Finish();
+                });
+            }
+        }
+
+        [Fact]
+        public void HtmlToTextKeepsWordsApartAtSourceLineBreaks()
+        {
+            Assert.Equal("Hello world\nsecond line", SyncUtils.ConvertHTMLToText("<p>Hello\r\nworld<br>second line</p>"));
+        }
     }
 }
