@@ -92,9 +92,10 @@ namespace EvteRen
         /// </summary>
         private void Application_ThreadException(object sender, System.Threading.ThreadExceptionEventArgs e)
         {
-            // This only logs, at Debug level, and returns. The message loop then carries on after
-            // the failed event handler.
-            log.Debug(@"Application_ThreadException", e.Exception);
+            // The error is logged and shown in the status bar. The message loop then carries on
+            // after the failed event handler.
+            log.Error(@"Application_ThreadException", e.Exception);
+            SetStatus(e.Exception.Message);
         }
         #endregion
 
