@@ -905,12 +905,14 @@ EvteRen.exe -dir:o2s -module:Meetings -s:synchSugarSkipCategories=Private -s:for
         {
             AutoSyncSettings settings = new AutoSyncSettings();
             settings.ShowDialog(this);
+            settings.Dispose();
         }
 
         private void buttonAdvanced_Click(object sender, EventArgs e)
         {
             ContactSynchronizerAdvanced f = new ContactSynchronizerAdvanced();
             f.ShowDialog(this);
+            f.Dispose();
         }
 
         private void buttonOutlookFolderChoose_Click(object sender, EventArgs e)
