@@ -8,6 +8,7 @@ using VALRABEX.Common.Locale;
 using VALRABEX.Common;
 using static VALRABEX.AddIn.AddInUtils;
 using IWshRuntimeLibrary;
+using File = System.IO.File;
 
 namespace SugarArchiveFile
 {
@@ -248,10 +249,10 @@ namespace SugarArchiveFile
 			}
 			catch (Exception ex)
 			{
-				// Failures are only logged and the check box is not reset. Its state can then
-				// differ from the disk until the dialog is opened again and the constructor
-				// re-reads the file.
+				// The check box is reset to what is on disk. The CheckedChanged this fires then
+				// finds nothing to do.
 				log.Error ("Error making a shortcut", ex);
+				checkBoxSendTo.Checked = File.Exists (sPath);
 			}
 		}
 
