@@ -443,6 +443,7 @@ namespace Connector
             }
 
 
+            CultureInfo ci = null;
             try
             {
                 if (outlookApp != null)
@@ -557,7 +558,9 @@ namespace Connector
                     }
                     catch (Exception ex)
                     {
-                        log.Debug("Error using archiver", ex);
+                        log.Error("Error using archiver", ex);
+                        VALRABEX.AddIn.Sugar.Office.SugarOfficeAddIn.g_currentOutlookApp = null;
+                        MessageBox.Show(ex.Message, VALRABEX.Common.Locale.ml.ml_string("LorroRia", "LorroRia"), MessageBoxButtons.OK, MessageBoxIcon.Error);
                     }
                     finally
                     {
@@ -607,10 +610,9 @@ namespace Connector
 
                     //Store the culture
                     log.Debug("Saving a workbook");
-                    CultureInfo ci = System.Threading.Thread.CurrentThread.CurrentCulture;
+                    ci = System.Threading.Thread.CurrentThread.CurrentCulture;
                     // The thread culture is switched to en-US for the save and the property reads,
-                    // then restored below. If the save throws, the outer catch is reached before
-                    // the restore, so the en-US culture stays on this thread.
+                    // then restored below. If the save or a read throws, the outer catch restores it.
                     System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("en-US");
                     excelApp.ActiveWorkbook.Save();
 
@@ -695,6 +697,7 @@ namespace Connector
             catch (Exception ex)
             {
                 log.Error("Exception: Archive Dialog Failed", ex);
+                if (ci != null) System.Threading.Thread.CurrentThread.CurrentCulture = ci;
             }
             // This is reached after both success and caught failures, but not after the early
             // returns above.
