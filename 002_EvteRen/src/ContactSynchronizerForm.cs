@@ -92,9 +92,10 @@ namespace EvteRen
         /// </summary>
         private void Application_ThreadException(object sender, System.Threading.ThreadExceptionEventArgs e)
         {
-            // This only logs, at Debug level, and returns. The message loop then carries on after
-            // the failed event handler.
-            log.Debug(@"Application_ThreadException", e.Exception);
+            // The error is logged and shown in the status bar. The message loop then carries on
+            // after the failed event handler.
+            log.Error(@"Application_ThreadException", e.Exception);
+            SetStatus(e.Exception.Message);
         }
         #endregion
 
@@ -904,12 +905,14 @@ EvteRen.exe -dir:o2s -module:Meetings -s:synchSugarSkipCategories=Private -s:for
         {
             AutoSyncSettings settings = new AutoSyncSettings();
             settings.ShowDialog(this);
+            settings.Dispose();
         }
 
         private void buttonAdvanced_Click(object sender, EventArgs e)
         {
             ContactSynchronizerAdvanced f = new ContactSynchronizerAdvanced();
             f.ShowDialog(this);
+            f.Dispose();
         }
 
         private void buttonOutlookFolderChoose_Click(object sender, EventArgs e)
