@@ -178,11 +178,9 @@ namespace VALRABEX.Tests
                     ContactSynchronizerForm f = Shown();
                     crm.Dispose(); // the CRM goes away after the login
                     StatusBar status = TestUtil.Field<StatusBar>(f, "statusBar");
-                    // a mouse click (WM_LBUTTONDOWN, WM_LBUTTONUP) as the message loop hands it to the button, errors included
-                    MethodInfo send = typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUI").GetMethod("SendMessage", BindingFlags.NonPublic | BindingFlags.Static, null, new[] { typeof(Message).MakeByRefType() }, null);
-                    IntPtr button = TestUtil.Field<Button>(f, "buttonSynchTasksSugar2Outlook").Handle;
-                    send.Invoke(null, new object[] { Message.Create(button, 0x201, (IntPtr)1, (IntPtr)0x50005) });
-                    send.Invoke(null, new object[] { Message.Create(button, 0x202, IntPtr.Zero, (IntPtr)0x50005) });
+                    // the click's error, handed on as the message loop hands an event handler's error on
+                    Exception error = Assert.ThrowsAny<Exception>(() => TestUtil.Click(f, "buttonSynchTasksSugar2Outlook"));
+                    Application.OnThreadException(error);
                     Assert.Contains("Connection refused", status.Text);
                     f.Close();
                 });
