@@ -33,13 +33,15 @@ namespace VALRABEX.AddIn
 			CreateNewTabs p = null;
 			try
 			{
-				Stream stream = VALRABEX.Common.ResMgr.OpenResourceStream(AddInImpl.ToolContext,createTabsPath);
-				XmlSerializer ss = new XmlSerializer(typeof(CreateNewTabs));
-				p=(CreateNewTabs)ss.Deserialize(stream);
+				using (Stream stream = VALRABEX.Common.ResMgr.OpenResourceStream(AddInImpl.ToolContext,createTabsPath))
+				{
+					XmlSerializer ss = new XmlSerializer(typeof(CreateNewTabs));
+					p=(CreateNewTabs)ss.Deserialize(stream);
+				}
 			}
 			catch(Exception e)
 			{
-				log.Debug("Could not load 'CreateNewTab' info");
+				log.Error("Could not load 'CreateNewTab' info", e);
 			}
 			return p;
 		}
@@ -57,6 +59,7 @@ namespace VALRABEX.AddIn
 			catch(Exception e)
 			{
 				log.Debug("Could not save 'CreateNewTab' info");
+				throw;
 			}
 		}
 		#endregion

@@ -358,6 +358,21 @@ namespace VALRABEX.Tests
         }
 
         [Fact]
+        public void SavingTheCreateTabsWhereTheirFolderIsMissingFails()
+        {
+            string cwd = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
+            try
+            {
+                Assert.ThrowsAny<IOException>(() => new CreateNewTabs().Save());
+            }
+            finally
+            {
+                Environment.CurrentDirectory = cwd;
+            }
+        }
+
+        [Fact]
         public void WithWinmailProtectionLinksLiveInTheLocalStoreAndACopyOfTheMailFindsThem()
         {
             using (CrmServer crm = new CrmServer())
