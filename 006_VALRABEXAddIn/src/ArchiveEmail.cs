@@ -733,12 +733,11 @@ namespace VALRABEX.AddIn
 
 		private void sugarItemSelector_SelectionChanged(object sender, bool removing)
 		{
-			// SelectionChanged is raised before a removal takes effect, so while removing, the
-			// count still includes the item being removed. Archiving needs at least one item left
-			// after the event.
-			archive.Enabled = sugarItemSelector.SelectedCount > (removing?1:0);
+			// SelectionChanged is raised after an entry was added or removed, so the count is the
+			// one left. Archiving needs at least one item.
+			archive.Enabled = sugarItemSelector.SelectedCount > 0;
 			//self here - cannot archive attachments to self
-			archiveAttachmentsBtn.Enabled = sugarItemSelector.SelectedCount == (removing? 2 : 1) && hasAttachments;
+			archiveAttachmentsBtn.Enabled = sugarItemSelector.SelectedCount == 1 && hasAttachments;
 		}
 
         private void tabPageCreateNew_Enter(object sender, System.EventArgs e)

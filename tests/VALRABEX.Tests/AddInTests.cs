@@ -358,6 +358,39 @@ namespace VALRABEX.Tests
         }
 
         [Fact]
+        public void UntickingOneOfTwoPickedRecordsLeavesArchiveEnabled()
+        {
+            using (CrmServer crm = new CrmServer())
+            {
+                Seed(crm, "anna.ut@example.com");
+                using (Host h = new Host(true))
+                {
+                    h.Select(Received(h.App, "Untick order", "anna.ut@example.com", "ut-order.txt"));
+                    List<bool> enabled = null;
+                    int waits = 0;
+                    TestUtil.Answering(h.Press, f =>
+                    {
+                        ArchiveEmail ae = (ArchiveEmail)f;
+                        CrmItemSelector s = ae.sugarItemSelector;
+                        TreeView tree = TestUtil.Field<TreeView>(s, "treeViewSearch");
+                        if (enabled != null || tree.Nodes.Count == 0 || s.SelectedCount == 0 && ++waits < 75) return;
+                        enabled = new List<bool>();
+                        // an account picked besides the contact found from the sender, who is searched for and unticked
+                        s.SelectItem(new CrmItemInfo("1", "Acme", "Accounts"));
+                        TestUtil.Field<ListView>(s, "listViewModules").Items.Cast<ListViewItem>().First(i => ((CrmSearchInfo)i.Tag).module == "Contacts").Checked = true;
+                        TestUtil.Field<TextBox>(s, "textBoxSearch").Text = "Anna";
+                        TestUtil.Click(s, "buttonSearch");
+                        tree.Nodes.Cast<TreeNode>().SelectMany(n => n.Nodes.Cast<TreeNode>()).Single(n => n.Checked).Checked = false;
+                        enabled.Add(TestUtil.Field<Button>(ae, "archive").Enabled);
+                        enabled.Add(TestUtil.Field<Button>(ae, "archiveAttachmentsBtn").Enabled);
+                        TestUtil.Click(ae, "cancel");
+                    });
+                    Assert.Equal(new[] { true, true }, enabled);
+                }
+            }
+        }
+
+        [Fact]
         public void SavingTheCreateTabsWhereTheirFolderIsMissingFails()
         {
             string cwd = Environment.CurrentDirectory;
