@@ -416,16 +416,9 @@ namespace VALRABEX.AddIn
 
                 foreach (Common.Model.CrmItemInfo sii in AutoItems)
                 {
-                    // SelectItem raises SelectionChanged itself, so each auto item notifies
-                    // handlers twice.
+                    // SelectItem raises SelectionChanged itself.
                     SelectItem(sii);
-
-                    // check things //
-                    OnSelectionChanged(false);
                 }
-
-                treeViewSearch.EndUpdate();
-                listViewSelected.EndUpdate();
 
                 log.Debug("Done");
 
@@ -433,6 +426,11 @@ namespace VALRABEX.AddIn
             catch (Exception e)
             {
                 log.Debug("Problem in ShowAutoItemsImpl:", e);
+            }
+            finally
+            {
+                treeViewSearch.EndUpdate();
+                listViewSelected.EndUpdate();
             }
 
 
@@ -554,6 +552,7 @@ namespace VALRABEX.AddIn
             for (int i = 0; i < treeViewSearch.Nodes.Count; i++)
             {
                 treeViewSearch.Nodes[i].Nodes.Clear();
+                treeViewSearch.Nodes[i].Text = ((Common.Model.CrmSearchInfo)treeViewSearch.Nodes[i].Tag).module_localized;
             }
             log.Debug("ClearTree: done");
         }
@@ -1061,7 +1060,9 @@ namespace VALRABEX.AddIn
                         break;
                     }
                 }
-                if (i2 != null)
+                // When unticking the node re-entered this method, the entry is gone and that call
+                // has already notified.
+                if (i2 != null && i2.ListView != null)
                 {
                     i2.Remove();
 
@@ -1093,8 +1094,8 @@ namespace VALRABEX.AddIn
             if (singleSelection)
             {
                 // Each listed entry is handed to UnselectItem, which removes it from this same
-                // list while the loop runs; reserved entries stay.
-                for (int i = 0; i < listViewSelected.Items.Count; i++)
+                // list while the loop runs, so the loop runs from the end; reserved entries stay.
+                for (int i = listViewSelected.Items.Count - 1; i >= 0; i--)
                 {
                     ListViewItem lvi = listViewSelected.Items[i];
                     UnselectItem((Common.Model.CrmItemInfo)lvi.Tag);
