@@ -371,12 +371,12 @@ namespace VALRABEX.AddIn
 
 		private void buttonNext_Click(object sender, EventArgs e)
 		{
-			Offset=Math.Max(Math.Min(totalCnt-1,Offset+step),1);
+			Offset=Math.Max(Offset+step>totalCnt?Offset:Offset+step,1);
 		}
 
 		private void buttonLast_Click(object sender, EventArgs e)
 		{
-			Offset=Math.Max(totalCnt-totalCnt%step,1);
+			Offset=Math.Max(totalCnt-(totalCnt-1)%step,1);
 		}
 		public Hashtable GetSelectedItem()
 		{

@@ -45,6 +45,7 @@ namespace VALRABEX.AddIn
             dlg.Text = items.Count + @" Items Synchronized";
             dlg.richTextBoxLog.Text = status;
             dlg.ShowDialog();
+            dlg.Dispose();
         }
 
         private void sugarItemSelector_SelectionChanged(object sender, bool removing)
