@@ -1,5 +1,7 @@
 // Stand-in for Microsoft Office's Word interop (Microsoft.Office.Interop.Word), for running the
-// add-in under Mono without Office. A document is the text of its file; ranges are views on
+// add-in under Mono without Office. A document is the text of its file (a form feed ends the
+// body; the parts after it are the header, the footer, then a floating shape each: a text box,
+// or a picture where the part is empty); ranges are views on
 // that text that move along when text before them is replaced; Find works on the range with
 // Word's wildcard syntax; Save writes the text back. Word runs once per process, so every
 // Application object sees the same open documents.
@@ -49,6 +51,7 @@ namespace Microsoft.Office.Interop.Word
             string path = Path.GetFullPath((string)FileName);
             Document d = new Document { FullName = path, ReadOnly = ReadOnly is bool r && r };
             d.Text = File.ReadAllText(path);
+            d.ReadStories();
             d.Saved = true;
             docs.Add(d);
             Application.active = d;
@@ -67,9 +70,10 @@ namespace Microsoft.Office.Interop.Word
         public bool Saved { get; set; }
         public object CustomDocumentProperties { get; } = new DocumentProperties();
 
-        public Range Content => new Range(this, 0, Text.Length);
+        Range body;
+        public Range Content => new Range(this, body.Start, body.End);
         public List<Range> StoryRanges => new List<Range> { Content };
-        // Text files have no subdocuments, fields, frames, floating shapes, headers or footers.
+        // Text files have no subdocuments, fields or frames.
         public List<object> Subdocuments { get; } = new List<object>();
         public List<object> Fields { get; } = new List<object>();
         public List<object> Frames { get; } = new List<object>();
@@ -77,6 +81,22 @@ namespace Microsoft.Office.Interop.Word
         public List<Section> Sections { get; } = new List<Section> { new Section() };
 
         public void Activate() { Application.active = (Document)this; }
+
+        /// <summary>Splits the text at its form feeds into the body, header, footer and shapes.</summary>
+        internal void ReadStories()
+        {
+            string[] parts = Text.Split('\f');
+            int start = 0;
+            for (int i = 0; i < parts.Length; i++)
+            {
+                Range r = new Range(this, start, start + parts[i].Length);
+                start = r.End + 1;
+                if (i == 0) body = r;
+                else if (i == 1) Sections[0].Headers.Add(new HeaderFooter { story = r });
+                else if (i == 2) Sections[0].Footers.Add(new HeaderFooter { story = r });
+                else Shapes.shapes.Add(new ShapeRange { TextFrame = new TextFrame { story = parts[i].Length > 0 ? r : null } });
+            }
+        }
 
         /// <summary>Writes the text to the file when it has changed since it was read or saved.</summary>
         public void Save()
@@ -166,7 +186,7 @@ namespace Microsoft.Office.Interop.Word
 
     public class Shapes
     {
-        readonly List<ShapeRange> shapes = new List<ShapeRange>();
+        internal readonly List<ShapeRange> shapes = new List<ShapeRange>();
         public int Count => shapes.Count;
         public ShapeRange Range(ref object Index) => shapes[Convert.ToInt32(Index) - 1];
     }
@@ -176,9 +196,12 @@ namespace Microsoft.Office.Interop.Word
         public TextFrame TextFrame { get; set; }
     }
 
+    /// <summary>A text box's frame, or a picture's, which has no text: reading its TextRange throws, as in Word.</summary>
     public class TextFrame
     {
-        public Range TextRange { get; set; }
+        internal Range story;
+        public int HasText => story == null ? 0 : -1;
+        public Range TextRange => story?.Duplicate ?? throw new System.Runtime.InteropServices.COMException("This object does not support attached text.");
     }
 
     public class Section
@@ -189,6 +212,7 @@ namespace Microsoft.Office.Interop.Word
 
     public class HeaderFooter
     {
-        public Range Range { get; set; }
+        internal Range story;
+        public Range Range => story.Duplicate;
     }
 }
