@@ -387,7 +387,8 @@ namespace VALRABEX.B.Office
                 if(shapes != null)
                 {
                     Microsoft.Office.Interop.Word.TextFrame textFrame = shapes.TextFrame;
-                    if(textFrame != null)
+                    // A picture or other shape without text has no text range to read.
+                    if(textFrame != null && textFrame.HasText != 0)
                     {
                         range = textFrame.TextRange;
                         if( range != null )
@@ -491,9 +492,8 @@ namespace VALRABEX.B.Office
                 range = orange.Duplicate;
                 doWordFind(range);
             }
-            // The "$" search runs over the whole document content, not the range passed in. Later
-            // searches in it start from the saved copy of the passed range.
-            range = aDoc.Content;
+            // The "$" search runs over the range passed in, starting from its saved copy.
+            range = orange.Duplicate;
             doWordFind1(range);
             while (range.Find.Found)
             {

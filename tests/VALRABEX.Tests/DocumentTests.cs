@@ -170,6 +170,14 @@ namespace VALRABEX.Tests
                     new OfficeSupport().doWinwordTemplateReplace(ctx, file, (Hashtable)c[0]);
                     Assert.Equal((string)c[2], WordDocument.Content.Text);
                 }
+                // the header, the footer and a text box are filled as the body is; a picture (a shape without text) is passed over
+                string stories = Path.GetTempFileName();
+                File.WriteAllText(stories, "Dear $contact.first_name\f$account.name\f{{contact.last_name}} $contact.email1\f\fCall $contact.first_name");
+                new OfficeSupport().doWinwordTemplateReplace(ctx, stories, data);
+                Word.Document doc = WordDocument;
+                object box = 2;
+                Assert.Equal(new[] { "Dear Jane", "Acme Corp", "Doe jane@example.com", "Call Jane" },
+                    new[] { doc.Content.Text, doc.Sections[0].Headers[0].Range.Text, doc.Sections[0].Footers[0].Range.Text, doc.Shapes.Range(ref box).TextFrame.TextRange.Text });
             }
         }
 
