@@ -436,7 +436,7 @@ namespace VALRABEX.B.Office
             // with "d".
             if (contact.Contains(key))
             {
-                value = contact[key].ToString();
+                value = "" + contact[key];
             }
             else if (key.StartsWith("D.") && contact.Contains(key.Substring(2)))
             {
