@@ -31,6 +31,7 @@ namespace VALRABEX.B.Office
                 try
                 {
                     attachment.SaveAsFile(path);
+                    return true;
                 }
                 catch (System.Exception ex)
                 {
