@@ -292,6 +292,7 @@ namespace VALRABEX.AddIn.DTP
 						item.is_template
 						);
 				f.ShowDialog(this);
+				f.Dispose();
 			}
 		}
 		
