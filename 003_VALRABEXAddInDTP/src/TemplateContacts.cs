@@ -361,16 +361,22 @@ namespace VALRABEX.AddIn.DTP
 					GetRelatedTemplateItems(replacements, itemMod, itemid, sri);
 				}
 			}
-			// Account fields are added with Add, so a key that appendTemplateFields already
-			// produced, such as "account.name" for an Accounts record, makes this throw.
+			// Account and contact fields are added as in appendTemplateFields: a key already
+			// produced, such as "account.name" for an Accounts record, keeps its value, and a null
+			// value skips only that field.
 			if (itemdata["account_id"] != null && (""+itemdata["account_id"]).Length>0)
 			{
 				Hashtable accountdata = ToolContext.CrmWrapper.GetItem("Accounts", ""+itemdata["account_id"]);
 				
 				foreach (DictionaryEntry se in accountdata)
 				{
-					replacements.Add("account."+se.Key, Util.HtmlDecode(se.Value.ToString()));
-					replacements.Add("account_"+se.Key, Util.HtmlDecode(se.Value.ToString()));
+					try {
+						replacements.Add("account."+se.Key, Util.HtmlDecode(se.Value.ToString()));
+						replacements.Add("account_"+se.Key, Util.HtmlDecode(se.Value.ToString()));
+					}
+					catch (Exception)
+					{
+					}
 				}
 			}
 			if (itemdata["contact_id"] != null && (""+itemdata["contact_id"]).Length>0)
@@ -380,8 +386,13 @@ namespace VALRABEX.AddIn.DTP
 				
 				foreach (DictionaryEntry se in contactdata)
 				{
-					replacements.Add("contact."+se.Key, Util.HtmlDecode(se.Value.ToString()));
-					replacements.Add("contact_"+se.Key, Util.HtmlDecode(se.Value.ToString()));
+					try {
+						replacements.Add("contact."+se.Key, Util.HtmlDecode(se.Value.ToString()));
+						replacements.Add("contact_"+se.Key, Util.HtmlDecode(se.Value.ToString()));
+					}
+					catch (Exception)
+					{
+					}
 				}
 			}
 			return replacements;
