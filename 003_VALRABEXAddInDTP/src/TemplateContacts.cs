@@ -307,6 +307,7 @@ namespace VALRABEX.AddIn.DTP
 
 				HashTableView dlgview = new HashTableView(replacements);
 				dlgview.ShowDialog(this);
+				dlgview.Dispose();
 			}
 			catch (Exception ex)
 			{
