@@ -348,8 +348,9 @@ namespace VALRABEX.B.Office
             object bReadOnly = true;
             object objMissing = System.Reflection.Missing.Value;
             WordApp.Visible = true;
-            // The document opens read-only without a conversion prompt, so the replacements change
-            // only the open copy and never the template file.
+            // The document opens without a conversion prompt and stays editable (bReadOnly lands on
+            // Visible), so the filled copy can be saved in Word; it is a downloaded copy, never the
+            // template in the CRM.
             Microsoft.Office.Interop.Word.Document aDoc = WordApp.Documents.Open(
                 ref filename, ref objMissing,
                 ref bConfirmConversions,
