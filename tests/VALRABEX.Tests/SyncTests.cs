@@ -311,7 +311,8 @@ namespace VALRABEX.Tests
                 meeting.Recipients.Add("Bo (Sales) Beta <bo@beta.example>");
                 meeting.Recipients.Add("Zoe Zeta <zoe@zeta.example>");
                 meeting.Save();
-                WithSettings(crm, root, ss => ss.synchAttendeesO2SMode = SugarSettings.SynchAttendeesO2SEnum.FindOrCreateContacts, ctx =>
+                // a skip list that ends in a separator skips only its own category
+                WithSettings(crm, root, ss => { ss.synchAttendeesO2SMode = SugarSettings.SynchAttendeesO2SEnum.FindOrCreateContacts; ss.synchSugarSkipCategories = "Private;"; }, ctx =>
                 {
                     ContactSynchronizerForm f = Shown();
                     TestUtil.Field<TextBox>(f, "textBoxCallCategories").Text = "";

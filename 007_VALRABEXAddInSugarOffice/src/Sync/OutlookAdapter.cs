@@ -149,7 +149,7 @@ namespace VALRABEX.AddIn.Sugar.Office.Sync
 			string sugarCategories=SugarSettings.synchSugarCategories==null?"":SugarSettings.synchSugarCategories;
 			log.Debug("Initializing categories for Sugar:"+sugarCategories);
 			if(sugarCategories.Trim().Length>0)
-				sugarCats=sugarCategories.Split(new char[] {',',';'});
+				sugarCats=sugarCategories.Split(new char[] {',',';'}, StringSplitOptions.RemoveEmptyEntries);
 			else
 				sugarCats=new string[0];
 			log.Debug("Total categories for sugar:"+sugarCats.Length);
@@ -157,7 +157,7 @@ namespace VALRABEX.AddIn.Sugar.Office.Sync
 			string sugarSkipCategories=SugarSettings.synchSugarSkipCategories==null?"":SugarSettings.synchSugarSkipCategories;
 			log.Debug("Initializing categories for Skip:"+sugarSkipCategories);
 			if(sugarSkipCategories.Trim().Length>0)
-				sugarSkipCats=sugarSkipCategories.Split(new char[] {',',';'});
+				sugarSkipCats=sugarSkipCategories.Split(new char[] {',',';'}, StringSplitOptions.RemoveEmptyEntries);
 			else
 				sugarSkipCats=new string[0];
 			log.Debug("Total categories for Skip:"+sugarSkipCats.Length);
