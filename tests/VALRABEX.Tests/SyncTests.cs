@@ -186,6 +186,7 @@ namespace VALRABEX.Tests
                 });
             }
         }
+
         [Fact]
         public void AStoredSchedulerTaskIsRunBySyncSchedulerAtStartup()
         {
