@@ -838,9 +838,9 @@ namespace VALRABEX.AddIn.Sugar.Office.Sync
 				object[] args= new object[]{Microsoft.Office.Interop.Outlook.OlInspectorClose.olDiscard};
 				// Items.Find takes no [EntryID] filter, so the item is read by its id and its folder compared
 				object oItem=olNs.GetItemFromID(entryId);
-				object folder=oItem.GetType().InvokeMember("Parent",BindingFlags.GetProperty,null,oItem,null);
-				bool deleted=olNs.GetDefaultFolder(Microsoft.Office.Interop.Outlook.OlDefaultFolders.olFolderDeletedItems).EntryID==folder.GetType().InvokeMember("EntryID",BindingFlags.GetProperty,null,folder,null)+"";
 				if(oItem!=null) {
+					object folder=oItem.GetType().InvokeMember("Parent",BindingFlags.GetProperty,null,oItem,null);
+					bool deleted=olNs.GetDefaultFolder(Microsoft.Office.Interop.Outlook.OlDefaultFolders.olFolderDeletedItems).EntryID==folder.GetType().InvokeMember("EntryID",BindingFlags.GetProperty,null,folder,null)+"";
 					oItem.GetType().InvokeMember(
 								"Close",BindingFlags.InvokeMethod,	null,
 								oItem,
