@@ -21,7 +21,7 @@ namespace VALRABEX.AddIn.Sugar.Office.Config
 		private Label labelOptions;
 		private CheckBox checkBoxSoapLogging;
 		private CheckBox checkBoxDisableVisualStyles;
-		private Label label1;
+		private Label labelLanguage;
 		private TextBox textBoxLanguage;
 		private Button buttonSave;
 		private Button buttonCancel;
@@ -187,7 +187,7 @@ namespace VALRABEX.AddIn.Sugar.Office.Config
 			this.labelOptions = new System.Windows.Forms.Label();
 			this.checkBoxSoapLogging = new System.Windows.Forms.CheckBox();
 			this.checkBoxDisableVisualStyles = new System.Windows.Forms.CheckBox();
-			this.label1 = new System.Windows.Forms.Label();
+			this.labelLanguage = new System.Windows.Forms.Label();
 			this.textBoxLanguage = new System.Windows.Forms.TextBox();
 			this.buttonSave = new System.Windows.Forms.Button();
 			this.buttonCancel = new System.Windows.Forms.Button();
@@ -262,15 +262,15 @@ namespace VALRABEX.AddIn.Sugar.Office.Config
 			this.checkBoxDisableVisualStyles.Text = "Disable Visual Styles (workaround to avoid \'Grey Box\' instead of Form)";
 			this.checkBoxDisableVisualStyles.UseVisualStyleBackColor = true;
 			// 
-			// label1
+			// labelLanguage
 			// 
-			this.label1.Location = new System.Drawing.Point(16, 189);
-			this.label1.Name = "label1";
-			this.label1.Size = new System.Drawing.Size(437, 13);
-			this.label1.TabIndex = 9;
-			this.label1.Text = "Force UI Language (empty - system default language, en - English, de - German etc" +
+			this.labelLanguage.Location = new System.Drawing.Point(16, 189);
+			this.labelLanguage.Name = "labelLanguage";
+			this.labelLanguage.Size = new System.Drawing.Size(437, 13);
+			this.labelLanguage.TabIndex = 9;
+			this.labelLanguage.Text = "Force UI Language (empty - system default language, en - English, de - German etc" +
 				"):";
-			this.label1.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
+			this.labelLanguage.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
 			// 
 			// textBoxLanguage
 			// 
@@ -373,7 +373,7 @@ namespace VALRABEX.AddIn.Sugar.Office.Config
 			this.Controls.Add(this.buttonCancel);
 			this.Controls.Add(this.buttonSave);
 			this.Controls.Add(this.textBoxLanguage);
-			this.Controls.Add(this.label1);
+			this.Controls.Add(this.labelLanguage);
 			this.Controls.Add(this.checkBoxDisableVisualStyles);
 			this.Controls.Add(this.checkBoxSoapLogging);
 			this.Controls.Add(this.labelOptions);
