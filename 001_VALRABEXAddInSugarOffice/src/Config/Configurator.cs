@@ -49,7 +49,7 @@ namespace VALRABEX.AddIn.Sugar.Office.Config
 		#endregion
 
 		/* ====================================================================== */
-		#region Hepler staff
+		#region Helper stuff
 
 		/* ---------------------------------------------------------------------- */
 
