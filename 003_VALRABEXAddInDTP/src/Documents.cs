@@ -231,7 +231,7 @@ namespace VALRABEX.AddIn.DTP
 
 			for (int i = 0; i < docs.Count; i++)
 			{
-				DocumentInfo doc = (DocumentInfo)docs[i];
+				DocumentInfo doc = docs[i];
 				
 				// Every row uses image index 0. The last column shows "+" for a template and is
 				// blank for a plain document.
@@ -242,7 +242,7 @@ namespace VALRABEX.AddIn.DTP
 						doc.subcategory,
 						doc.is_template ? "+" : ""
 					},
-					(int)0
+					0
 					);
 				// The row keeps its DocumentInfo in Tag, so SelectedDocument can return it without
 				// looking it up again by name.
