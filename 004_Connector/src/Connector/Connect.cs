@@ -573,10 +573,10 @@ namespace Connector
                     wordApp.ActiveDocument.Save();
 
                     //Get the file path
-                    String path = (String)wordApp.ActiveDocument.Path;
+                    String path = wordApp.ActiveDocument.Path;
 
                     //Get the name of the file
-                    String acstrFileName = (String)wordApp.ActiveDocument.Name;
+                    String acstrFileName = wordApp.ActiveDocument.Name;
 
                     //Get the project/opportunity name
                     String projName = VALRABEX.B.Office.OfficeSupport.getPropertyWord(wordApp.ActiveDocument, "SugarItem");
@@ -618,10 +618,10 @@ namespace Connector
 
                     log.Debug("Getting path and name");
                     //Get the file path
-                    String path = (String)excelApp.ActiveWorkbook.Path;
+                    String path = excelApp.ActiveWorkbook.Path;
 
                     //Get the name of the file
-                    String acstrFileName = (String)excelApp.ActiveWorkbook.Name;
+                    String acstrFileName = excelApp.ActiveWorkbook.Name;
 
                     log.Debug("Getting path and name");
                     //Get the project/opportunity name
@@ -661,10 +661,10 @@ namespace Connector
                     log.Debug("Saving an .mdb");
                     log.Debug("Getting path and name");
                     //Get the file path
-                    String path = (String)accessApp.CurrentProject.Path;
+                    String path = accessApp.CurrentProject.Path;
 
                     //Get the name of the file
-                    String acstrFileName = (String)accessApp.CurrentProject.Name;
+                    String acstrFileName = accessApp.CurrentProject.Name;
 
                     log.Debug("Getting path and name");
                     //Get the project/opportunity name
@@ -720,7 +720,7 @@ namespace Connector
                     Outlook.MailItem selItem = null;
                     try
                     {
-                        Outlook._Explorer appl = ((Outlook._Explorer)((Outlook._Application)outlookApp.Application).ActiveExplorer());
+                        Outlook._Explorer appl = outlookApp.Application.ActiveExplorer();
                         if (appl != null)
                         {
                             // The explorer selection is attached only when exactly one item is
@@ -730,7 +730,7 @@ namespace Connector
                             {
                                 selItem = (Outlook.MailItem)appl.Selection[1];
                             }
-                            Marshal.ReleaseComObject((object)appl);
+                            Marshal.ReleaseComObject(appl);
                         }
                     }
                     catch (Exception ex)
