@@ -720,17 +720,17 @@ namespace Connector
                     Outlook.MailItem selItem = null;
                     try
                     {
-                        Outlook._Explorer appl = outlookApp.Application.ActiveExplorer();
-                        if (appl != null)
+                        Outlook._Explorer explorer = outlookApp.Application.ActiveExplorer();
+                        if (explorer != null)
                         {
                             // The explorer selection is attached only when exactly one item is
                             // selected. A selected non-mail item makes the cast throw, and that
                             // throw is logged as expected.
-                            if (appl.Selection.Count == 1)
+                            if (explorer.Selection.Count == 1)
                             {
-                                selItem = (Outlook.MailItem)appl.Selection[1];
+                                selItem = (Outlook.MailItem)explorer.Selection[1];
                             }
-                            Marshal.ReleaseComObject(appl);
+                            Marshal.ReleaseComObject(explorer);
                         }
                     }
                     catch (Exception ex)
