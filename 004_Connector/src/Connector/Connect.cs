@@ -587,17 +587,17 @@ namespace Connector
                     String noteId = VALRABEX.B.Office.OfficeSupport.getPropertyWord(wordApp.ActiveDocument, "SugarNoteId");
                     String noteName = VALRABEX.B.Office.OfficeSupport.getPropertyWord(wordApp.ActiveDocument, "SugarNoteName");
 
-                    VALRABEX.Common.Model.CrmItemInfo obj = null;
+                    VALRABEX.Common.Model.CrmItemInfo linkedItem = null;
                     // A link is passed only when the name and id are both non-empty and the type
-                    // is present. Otherwise obj stays null and DoArchive receives no record.
+                    // is present. Otherwise linkedItem stays null and DoArchive receives no record.
                     if (projId != null && itemType != null && projName != null && projName.Length > 0 && projId.Length > 0)
                     {
-                        obj = new VALRABEX.Common.Model.CrmItemInfo(projId, projName, itemType);
+                        linkedItem = new VALRABEX.Common.Model.CrmItemInfo(projId, projName, itemType);
                     }
 
                     VALRABEX.AddIn.ArchiveDocument.DoArchive(
                         new FileInfo[] { new FileInfo(Path.Combine(path, acstrFileName)) },
-                        obj, noteName, noteId, false, false);
+                        linkedItem, noteName, noteId, false, false);
                 }
                 else if (excelApp != null)
                 {
@@ -639,19 +639,19 @@ namespace Connector
                     log.Debug("noteName:" + noteName);
                     System.Threading.Thread.CurrentThread.CurrentCulture = ci;
 
-                    VALRABEX.Common.Model.CrmItemInfo obj = null;
-                    // Unlike Word, empty strings are accepted here. Only null values leave obj
+                    VALRABEX.Common.Model.CrmItemInfo linkedItem = null;
+                    // Unlike Word, empty strings are accepted here. Only null values leave linkedItem
                     // null.
                     if (projName != null && projId != null && itemType != null)
                     {
-                        obj = new VALRABEX.Common.Model.CrmItemInfo(projId, projName, itemType);
-                        log.Debug("Constructing CrmItemInfo:" + obj);
+                        linkedItem = new VALRABEX.Common.Model.CrmItemInfo(projId, projName, itemType);
+                        log.Debug("Constructing CrmItemInfo:" + linkedItem);
                     }
 
                     log.Debug("ExcelArchiving");
                     VALRABEX.AddIn.ArchiveDocument.DoArchive(
                         new FileInfo[1] { new FileInfo(Path.Combine(path, acstrFileName)) },
-                        obj, noteName, noteId, false, false);
+                        linkedItem, noteName, noteId, false, false);
                     log.Debug("ExcelArchiving: Done");
                 }
                 else if (accessApp != null)
@@ -681,16 +681,16 @@ namespace Connector
                     log.Debug("noteId:" + noteId);
                     log.Debug("noteName:" + noteName);
 
-                    VALRABEX.Common.Model.CrmItemInfo obj = null;
+                    VALRABEX.Common.Model.CrmItemInfo linkedItem = null;
                     if (projName != null && projId != null && itemType != null)
                     {
-                        obj = new VALRABEX.Common.Model.CrmItemInfo(projId, projName, itemType);
-                        log.Debug("Constructing CrmItemInfo:" + obj);
+                        linkedItem = new VALRABEX.Common.Model.CrmItemInfo(projId, projName, itemType);
+                        log.Debug("Constructing CrmItemInfo:" + linkedItem);
                     }
                     log.Debug("Access Archiving");
                     VALRABEX.AddIn.ArchiveDocument.DoArchive(
                         new FileInfo[1] { new FileInfo(Path.Combine(path, acstrFileName)) },
-                        obj, noteName, noteId, false, false);
+                        linkedItem, noteName, noteId, false, false);
                     log.Debug("AccessArchiving: Done");
                 }
             }
