@@ -573,10 +573,10 @@ namespace Connector
                     wordApp.ActiveDocument.Save();
 
                     //Get the file path
-                    String path = (String)wordApp.ActiveDocument.Path;
+                    String path = wordApp.ActiveDocument.Path;
 
                     //Get the name of the file
-                    String acstrFileName = (String)wordApp.ActiveDocument.Name;
+                    String acstrFileName = wordApp.ActiveDocument.Name;
 
                     //Get the project/opportunity name
                     String projName = VALRABEX.B.Office.OfficeSupport.getPropertyWord(wordApp.ActiveDocument, "SugarItem");
@@ -587,17 +587,17 @@ namespace Connector
                     String noteId = VALRABEX.B.Office.OfficeSupport.getPropertyWord(wordApp.ActiveDocument, "SugarNoteId");
                     String noteName = VALRABEX.B.Office.OfficeSupport.getPropertyWord(wordApp.ActiveDocument, "SugarNoteName");
 
-                    VALRABEX.Common.Model.CrmItemInfo obj = null;
+                    VALRABEX.Common.Model.CrmItemInfo linkedItem = null;
                     // A link is passed only when the name and id are both non-empty and the type
-                    // is present. Otherwise obj stays null and DoArchive receives no record.
+                    // is present. Otherwise linkedItem stays null and DoArchive receives no record.
                     if (projId != null && itemType != null && projName != null && projName.Length > 0 && projId.Length > 0)
                     {
-                        obj = new VALRABEX.Common.Model.CrmItemInfo(projId, projName, itemType);
+                        linkedItem = new VALRABEX.Common.Model.CrmItemInfo(projId, projName, itemType);
                     }
 
                     VALRABEX.AddIn.ArchiveDocument.DoArchive(
                         new FileInfo[] { new FileInfo(Path.Combine(path, acstrFileName)) },
-                        obj, noteName, noteId, false, false);
+                        linkedItem, noteName, noteId, false, false);
                 }
                 else if (excelApp != null)
                 {
@@ -618,10 +618,10 @@ namespace Connector
 
                     log.Debug("Getting path and name");
                     //Get the file path
-                    String path = (String)excelApp.ActiveWorkbook.Path;
+                    String path = excelApp.ActiveWorkbook.Path;
 
                     //Get the name of the file
-                    String acstrFileName = (String)excelApp.ActiveWorkbook.Name;
+                    String acstrFileName = excelApp.ActiveWorkbook.Name;
 
                     log.Debug("Getting path and name");
                     //Get the project/opportunity name
@@ -639,19 +639,19 @@ namespace Connector
                     log.Debug("noteName:" + noteName);
                     System.Threading.Thread.CurrentThread.CurrentCulture = ci;
 
-                    VALRABEX.Common.Model.CrmItemInfo obj = null;
-                    // Unlike Word, empty strings are accepted here. Only null values leave obj
+                    VALRABEX.Common.Model.CrmItemInfo linkedItem = null;
+                    // Unlike Word, empty strings are accepted here. Only null values leave linkedItem
                     // null.
                     if (projName != null && projId != null && itemType != null)
                     {
-                        obj = new VALRABEX.Common.Model.CrmItemInfo(projId, projName, itemType);
-                        log.Debug("Constructing CrmItemInfo:" + obj);
+                        linkedItem = new VALRABEX.Common.Model.CrmItemInfo(projId, projName, itemType);
+                        log.Debug("Constructing CrmItemInfo:" + linkedItem);
                     }
 
                     log.Debug("ExcelArchiving");
                     VALRABEX.AddIn.ArchiveDocument.DoArchive(
                         new FileInfo[1] { new FileInfo(Path.Combine(path, acstrFileName)) },
-                        obj, noteName, noteId, false, false);
+                        linkedItem, noteName, noteId, false, false);
                     log.Debug("ExcelArchiving: Done");
                 }
                 else if (accessApp != null)
@@ -661,10 +661,10 @@ namespace Connector
                     log.Debug("Saving an .mdb");
                     log.Debug("Getting path and name");
                     //Get the file path
-                    String path = (String)accessApp.CurrentProject.Path;
+                    String path = accessApp.CurrentProject.Path;
 
                     //Get the name of the file
-                    String acstrFileName = (String)accessApp.CurrentProject.Name;
+                    String acstrFileName = accessApp.CurrentProject.Name;
 
                     log.Debug("Getting path and name");
                     //Get the project/opportunity name
@@ -681,16 +681,16 @@ namespace Connector
                     log.Debug("noteId:" + noteId);
                     log.Debug("noteName:" + noteName);
 
-                    VALRABEX.Common.Model.CrmItemInfo obj = null;
+                    VALRABEX.Common.Model.CrmItemInfo linkedItem = null;
                     if (projName != null && projId != null && itemType != null)
                     {
-                        obj = new VALRABEX.Common.Model.CrmItemInfo(projId, projName, itemType);
-                        log.Debug("Constructing CrmItemInfo:" + obj);
+                        linkedItem = new VALRABEX.Common.Model.CrmItemInfo(projId, projName, itemType);
+                        log.Debug("Constructing CrmItemInfo:" + linkedItem);
                     }
                     log.Debug("Access Archiving");
                     VALRABEX.AddIn.ArchiveDocument.DoArchive(
                         new FileInfo[1] { new FileInfo(Path.Combine(path, acstrFileName)) },
-                        obj, noteName, noteId, false, false);
+                        linkedItem, noteName, noteId, false, false);
                     log.Debug("AccessArchiving: Done");
                 }
             }
@@ -720,17 +720,17 @@ namespace Connector
                     Outlook.MailItem selItem = null;
                     try
                     {
-                        Outlook._Explorer appl = ((Outlook._Explorer)((Outlook._Application)outlookApp.Application).ActiveExplorer());
-                        if (appl != null)
+                        Outlook._Explorer explorer = outlookApp.Application.ActiveExplorer();
+                        if (explorer != null)
                         {
                             // The explorer selection is attached only when exactly one item is
                             // selected. A selected non-mail item makes the cast throw, and that
                             // throw is logged as expected.
-                            if (appl.Selection.Count == 1)
+                            if (explorer.Selection.Count == 1)
                             {
-                                selItem = (Outlook.MailItem)appl.Selection[1];
+                                selItem = (Outlook.MailItem)explorer.Selection[1];
                             }
-                            Marshal.ReleaseComObject((object)appl);
+                            Marshal.ReleaseComObject(explorer);
                         }
                     }
                     catch (Exception ex)
