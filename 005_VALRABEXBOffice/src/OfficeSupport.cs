@@ -328,7 +328,7 @@ namespace VALRABEX.B.Office
             object bWildcard = true;
             doWordExecuteFind(range, findText, bWildcard);
         }
-        private void doWordFind1(Microsoft.Office.Interop.Word.Range range)
+        private void doWordFindDollar(Microsoft.Office.Interop.Word.Range range)
         {
             string ls = GetInfo(LOCALE_SLIST);
             System.Threading.Thread.Sleep(50);
@@ -403,16 +403,16 @@ namespace VALRABEX.B.Office
             foreach (Microsoft.Office.Interop.Word.Section wordSection in aDoc.Sections)
             {
                 if (!cont) break;
-                foreach (Microsoft.Office.Interop.Word.HeaderFooter wordSection2 in wordSection.Headers)
+                foreach (Microsoft.Office.Interop.Word.HeaderFooter headerFooter in wordSection.Headers)
                 {
                     if (!cont) break;
-                    range = wordSection2.Range;
+                    range = headerFooter.Range;
                     cont = doRangeTemplateReplace(tc, ref range, ref contact, strToday, ref userInfo, ref aDoc, ref fCnt);
                 }
-                foreach (Microsoft.Office.Interop.Word.HeaderFooter wordSection2 in wordSection.Footers)
+                foreach (Microsoft.Office.Interop.Word.HeaderFooter headerFooter in wordSection.Footers)
                 {
                     if (!cont) break;
-                    range = wordSection2.Range;
+                    range = headerFooter.Range;
                     cont = doRangeTemplateReplace(tc, ref range, ref contact, strToday, ref userInfo, ref aDoc, ref fCnt);
                 }
             }
@@ -467,7 +467,7 @@ namespace VALRABEX.B.Office
         }
         private bool doRangeTemplateReplace(ToolContext tc, ref Microsoft.Office.Interop.Word.Range range, ref Hashtable contact, string strToday, ref Hashtable userInfo, ref Microsoft.Office.Interop.Word.Document aDoc, ref int fCnt)
         {
-            Microsoft.Office.Interop.Word.Range orange = range.Duplicate;
+            Microsoft.Office.Interop.Word.Range origRange = range.Duplicate;
             doWordFind(range);
             while (range.Find.Found)
             {
@@ -490,12 +490,12 @@ namespace VALRABEX.B.Office
                 range.Text = getReplacementText(key, "{{ " + key + "}}", contact, userInfo, strToday);
                 // Each search starts over from a copy of the original range, because a successful
                 // Find shrinks the range to the match.
-                range = orange.Duplicate;
+                range = origRange.Duplicate;
                 doWordFind(range);
             }
             // The "$" search runs over the range passed in, starting from its saved copy.
-            range = orange.Duplicate;
-            doWordFind1(range);
+            range = origRange.Duplicate;
+            doWordFindDollar(range);
             while (range.Find.Found)
             {
                 if (fCnt >= 5 && LicenseFile.WarnIfMissing(tc, ProductFeature.mailmerge, "Free version makes replace for up to 5 entries"))
@@ -507,12 +507,12 @@ namespace VALRABEX.B.Office
                 string key = range.Text;
                 // The key is the found text without its leading "$"; "$city" gives "city".
                 key = key.Substring(1, key.Length - 1);
-                log.Debug("doWordFind1 found:" + key);
+                log.Debug("doWordFindDollar found:" + key);
                 // When there is no value the text becomes "$ " + key. The space after "$" stops
                 // the pattern from matching the same text again.
                 range.Text = getReplacementText(key, "$ " + key, contact, userInfo, strToday);
-                range = orange.Duplicate;
-                doWordFind1(range);
+                range = origRange.Duplicate;
+                doWordFindDollar(range);
             }
             return true;
         }
