@@ -105,7 +105,7 @@ namespace VALRABEX.B.Office
             // stored under the old hashes stop matching.
             string uniqueIDsrc = "";
             try {
-                string[] emails = OfficeSupport.getSenderAndRecepientsEmailAddresses(OutItem);
+                string[] emails = OfficeSupport.getSenderAndRecipientsEmailAddresses(OutItem);
                 foreach (string e in emails) {
                     uniqueIDsrc += "Addr:" + e;
                 }

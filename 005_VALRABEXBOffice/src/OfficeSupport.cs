@@ -519,7 +519,7 @@ namespace VALRABEX.B.Office
         #endregion
         #endregion
 
-        public static string rdoRecepients(Microsoft.Office.Interop.Outlook.MailItem mailItem)
+        public static string rdoRecipients(Microsoft.Office.Interop.Outlook.MailItem mailItem)
         {
             Redemption.SafeMailItem objItem = Redemption.RedemptionLoader.new_SafeMailItem();
             objItem.Item = mailItem;
@@ -687,7 +687,7 @@ namespace VALRABEX.B.Office
                 return "";
             }
         }
-        public static string[] getSenderAndRecepientsEmailAddresses(Microsoft.Office.Interop.Outlook.MailItem oMailItem)
+        public static string[] getSenderAndRecipientsEmailAddresses(Microsoft.Office.Interop.Outlook.MailItem oMailItem)
         {
             ArrayList addrList = new ArrayList();
             try

@@ -136,7 +136,7 @@ namespace VALRABEX.B.Office
             mii["ReceivedOnBehalfOfEntryID"] = item.ReceivedOnBehalfOfEntryID;
 
             mii.MessageDate = msgTime.ToUniversalTime();
-            mii.SenderAndRecepientEmailAddresses.AddRange (OfficeSupport.getSenderAndRecepientsEmailAddresses (item));
+            mii.SenderAndRecepientEmailAddresses.AddRange (OfficeSupport.getSenderAndRecipientsEmailAddresses (item));
    
             if (includeAttachments) {
                 foreach (Microsoft.Office.Interop.Outlook.Attachment a in item.Attachments) {

@@ -129,7 +129,7 @@ namespace VALRABEX.AddIn.Sugar.Office
                         Cancel = true;
                         return;
                     }
-                    string[] recipients = OfficeSupport.getSenderAndRecepientsEmailAddresses(myMailItem);
+                    string[] recipients = OfficeSupport.getSenderAndRecipientsEmailAddresses(myMailItem);
                     log.Debug("Recipients length: " + recipients.Length);
                     DoArchiveToAssigned(myMailItem, true);
                 }
