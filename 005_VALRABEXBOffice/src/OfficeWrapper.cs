@@ -115,20 +115,19 @@ namespace VALRABEX.B.Office
 
 			var EntryID = item.EntryID;
 
-			string sence = "";
-            sence = OfficeSupport.getSenderEmail (item);
+			string senderEmail = OfficeSupport.getSenderEmail (item);
             string senderName = itemS.SenderName;
 
             // for sent items without a sender address use the current user's address
             if (sent) {
                 // Sent items can lack a sender address, so the current user's address is used
                 // instead.
-                if (String.IsNullOrEmpty (sence)) {
-                    sence = OfficeSupport.getCurrentUserEmail();
+                if (String.IsNullOrEmpty (senderEmail)) {
+                    senderEmail = OfficeSupport.getCurrentUserEmail();
                 }
             }
 
-            MailItemInfo mii = new MailItemInfo (item, subject, bodyText, bodyHtml, sence, 
+            MailItemInfo mii = new MailItemInfo (item, subject, bodyText, bodyHtml, senderEmail, 
                 senderName, addrTo, nameTo, addrCC, nameCC, addrBCC, nameBCC);
 
             mii["EntryID"] = item.EntryID;
