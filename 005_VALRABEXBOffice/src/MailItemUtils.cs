@@ -349,15 +349,15 @@ namespace VALRABEX.B.Office
         public static void SetMailItemsItem (ToolContext tc, MailItem mail, CrmItemInfo[] pinf, string contact_id, string ignoreAttachments)
         {
             // set user properies for mail
-            String strContacid = "", strSugarItem = "", strType = "", div = "";
+            String strSugarId = "", strSugarItem = "", strType = "", div = "";
             for (int i = 0; i < pinf.Length; i++) {
-                strContacid += div + pinf [i].id;
+                strSugarId += div + pinf [i].id;
                 strType += div + pinf [i].itemType;
                 strSugarItem += div + pinf [i].name;
                 div = ";";
             }
             
-            SetProperty (tc, mail, "SugarId", strContacid);
+            SetProperty (tc, mail, "SugarId", strSugarId);
             SetProperty (tc, mail, "SugarItem", strSugarItem);
             SetProperty (tc, mail, "SugarType", strType);
             SetProperty (tc, mail, "SugarContact", contact_id);
