@@ -110,7 +110,7 @@ namespace VALRABEX.B.Office
                     uniqueIDsrc += "Addr:" + e;
                 }
 
-                SafeMailItem itemS = (SafeMailItem)RedemptionLoader.new_SafeMailItem();
+                SafeMailItem itemS = RedemptionLoader.new_SafeMailItem();
                 itemS.Item = OutItem;
 
                 uniqueIDsrc += "Subject:" + OutItem.Subject + " Body:" + OutItem.Body;

@@ -88,7 +88,7 @@ namespace VALRABEX.B.Office
 		public static MailItemInfo InitEmailDataItem (ToolContext tc, Object _item, bool sent, bool includeAttachments)
 		{
 			Microsoft.Office.Interop.Outlook.MailItem item = (Microsoft.Office.Interop.Outlook.MailItem)_item;
-            SafeMailItem itemS = (SafeMailItem)RedemptionLoader.new_SafeMailItem();
+            SafeMailItem itemS = RedemptionLoader.new_SafeMailItem();
             itemS.Item = item;
 			
 			String bodyText = item.Body;
@@ -140,11 +140,11 @@ namespace VALRABEX.B.Office
             if (includeAttachments) {
                 foreach (Microsoft.Office.Interop.Outlook.Attachment a in item.Attachments) {
                     MailAttachmentInfoOutlook att = new MailAttachmentInfoOutlook(item);
-                    att.MailItem = (VALRABEX.Common.Model.MailItemInfo)mii;
+                    att.MailItem = mii;
                     att.Name = a.DisplayName;
                     att.FileName = a.FileName;
                     att.Tag = a;
-                    ((List<MailAttachmentInfo>)mii.Attachments).Add ((MailAttachmentInfo)att);
+                    mii.Attachments.Add (att);
                 }
             }
 
@@ -193,7 +193,7 @@ namespace VALRABEX.B.Office
                 mailProps = new Hashtable ();
                 Type oType = typeof(_MailItem);
                 for (int i = 0; i < oType.GetProperties ().Length; i++) {
-                    string pName = oType.GetProperties () [i].Name.ToString ();
+                    string pName = oType.GetProperties () [i].Name;
                     if (!pName.Equals ("Email1EntryID") && !pName.Equals ("Email2EntryID") && !pName.Equals ("Email3EntryID")) {
                         mailProps [pName] = oType.GetProperties () [i].PropertyType.ToString ();
                     }
