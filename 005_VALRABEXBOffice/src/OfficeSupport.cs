@@ -799,8 +799,8 @@ namespace VALRABEX.B.Office
         {
             try
             {
-                int PR_ADDRTYPE = unchecked((int)0x3002001E);
-                int PR_SMTP_ADDRESS = unchecked((int)0x39FE001E);
+                int PR_ADDRTYPE = 0x3002001E;
+                int PR_SMTP_ADDRESS = 0x39FE001E;
                 string emailAddress = string.Empty;
                 try
                 {
@@ -850,8 +850,8 @@ namespace VALRABEX.B.Office
         {
             try
             {
-                int PR_ADDRTYPE = unchecked((int)0x3002001E);
-                int PR_SMTP_ADDRESS = unchecked((int)0x39FE001E);
+                int PR_ADDRTYPE = 0x3002001E;
+                int PR_SMTP_ADDRESS = 0x39FE001E;
                 string emailAddress = string.Empty;
                 try
                 {
@@ -900,8 +900,8 @@ namespace VALRABEX.B.Office
 
         public static string getSenderEmail(Microsoft.Office.Interop.Outlook.MailItem mailItem)
         {
-            int PR_SMTP_ADDRESS = unchecked((int)0x39FE001E);
-            int PR_SENDER_ADDRTYPE = unchecked((int)0x0C1E001E);
+            int PR_SMTP_ADDRESS = 0x39FE001E;
+            int PR_SENDER_ADDRTYPE = 0x0C1E001E;
             string senderEmailAddress = "";
             Redemption.SafeMailItem omi = Redemption.RedemptionLoader.new_SafeMailItem();
             omi.Item = mailItem;
@@ -941,8 +941,8 @@ namespace VALRABEX.B.Office
         }
         public static string getSenderEmail(Microsoft.Office.Interop.Outlook.MeetingItem mailItem)
         {
-            int PR_SMTP_ADDRESS = unchecked((int)0x39FE001E);
-            int PR_SENDER_ADDRTYPE = unchecked((int)0x0C1E001E);
+            int PR_SMTP_ADDRESS = 0x39FE001E;
+            int PR_SENDER_ADDRTYPE = 0x0C1E001E;
             string senderEmailAddress = "";
             Redemption.SafeMeetingItem omi = Redemption.RedemptionLoader.new_SafeMeetingItem();
             omi.Item = mailItem;
