@@ -247,7 +247,6 @@ namespace VALRABEX.B.Office
             
             UserProperty oProp = null;
             object oMissing = System.Reflection.Missing.Value;
-            oProp = null;
             // The message class is read before the property change and restored after it.
             String origMClass = OutItem.MessageClass; // evil workaround as with Exchange accounts the prop storage breaks
             oProp = OutItem.UserProperties.Find (name, oMissing);
@@ -281,7 +280,6 @@ namespace VALRABEX.B.Office
 
             UserProperty oProp = null;
             object oMissing = System.Reflection.Missing.Value;
-            oProp = null;
             oProp = OutItem.UserProperties.Find (name, oMissing);
             if (oProp != null) {
                 // A user property whose Value is null would throw here.

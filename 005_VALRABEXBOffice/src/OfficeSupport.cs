@@ -258,8 +258,7 @@ namespace VALRABEX.B.Office
 
         public static string getPropertyVisio(Microsoft.Office.Interop.Visio.Document oDoc, string name)
         {
-            string val = null;
-            return val;
+            return null;
         }
 
         private string GetInfo(uint lInfo)
@@ -319,7 +318,6 @@ namespace VALRABEX.B.Office
         {
             string ls = GetInfo(LOCALE_SLIST);
             System.Threading.Thread.Sleep(50);
-            object objDummy = System.Reflection.Missing.Value;
             // The list separator goes inside the wildcard count because Word expects the locale's
             // separator there; with "," the pattern matches {{ then 1 to 50 letters, digits,
             // underscores, dots or the ":", "[", "]" and "!" of related records' keys, then }}.
@@ -332,7 +330,6 @@ namespace VALRABEX.B.Office
         {
             string ls = GetInfo(LOCALE_SLIST);
             System.Threading.Thread.Sleep(50);
-            object objDummy = System.Reflection.Missing.Value;
             string findText = @"\$[a-zA-Z0-9_\.]{1" + ls + @"50}";
             object bWildcard = true;
             doWordExecuteFind(range, findText, bWildcard);
