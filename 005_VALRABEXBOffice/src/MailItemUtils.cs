@@ -105,12 +105,12 @@ namespace VALRABEX.B.Office
             // stored under the old hashes stop matching.
             string uniqueIDsrc = "";
             try {
-                string[] emails = OfficeSupport.getSenderAndRecepientsEmailAddresses(OutItem);
+                string[] emails = OfficeSupport.getSenderAndRecipientsEmailAddresses(OutItem);
                 foreach (string e in emails) {
                     uniqueIDsrc += "Addr:" + e;
                 }
 
-                SafeMailItem itemS = (SafeMailItem)RedemptionLoader.new_SafeMailItem();
+                SafeMailItem itemS = RedemptionLoader.new_SafeMailItem();
                 itemS.Item = OutItem;
 
                 uniqueIDsrc += "Subject:" + OutItem.Subject + " Body:" + OutItem.Body;
@@ -247,7 +247,6 @@ namespace VALRABEX.B.Office
             
             UserProperty oProp = null;
             object oMissing = System.Reflection.Missing.Value;
-            oProp = null;
             // The message class is read before the property change and restored after it.
             String origMClass = OutItem.MessageClass; // evil workaround as with Exchange accounts the prop storage breaks
             oProp = OutItem.UserProperties.Find (name, oMissing);
@@ -281,7 +280,6 @@ namespace VALRABEX.B.Office
 
             UserProperty oProp = null;
             object oMissing = System.Reflection.Missing.Value;
-            oProp = null;
             oProp = OutItem.UserProperties.Find (name, oMissing);
             if (oProp != null) {
                 // A user property whose Value is null would throw here.
@@ -349,15 +347,15 @@ namespace VALRABEX.B.Office
         public static void SetMailItemsItem (ToolContext tc, MailItem mail, CrmItemInfo[] pinf, string contact_id, string ignoreAttachments)
         {
             // set user properies for mail
-            String strContacid = "", strSugarItem = "", strType = "", div = "";
+            String strSugarId = "", strSugarItem = "", strType = "", div = "";
             for (int i = 0; i < pinf.Length; i++) {
-                strContacid += div + pinf [i].id;
+                strSugarId += div + pinf [i].id;
                 strType += div + pinf [i].itemType;
                 strSugarItem += div + pinf [i].name;
                 div = ";";
             }
             
-            SetProperty (tc, mail, "SugarId", strContacid);
+            SetProperty (tc, mail, "SugarId", strSugarId);
             SetProperty (tc, mail, "SugarItem", strSugarItem);
             SetProperty (tc, mail, "SugarType", strType);
             SetProperty (tc, mail, "SugarContact", contact_id);

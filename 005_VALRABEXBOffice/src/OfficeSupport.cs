@@ -258,8 +258,7 @@ namespace VALRABEX.B.Office
 
         public static string getPropertyVisio(Microsoft.Office.Interop.Visio.Document oDoc, string name)
         {
-            string val = null;
-            return val;
+            return null;
         }
 
         private string GetInfo(uint lInfo)
@@ -319,7 +318,6 @@ namespace VALRABEX.B.Office
         {
             string ls = GetInfo(LOCALE_SLIST);
             System.Threading.Thread.Sleep(50);
-            object objDummy = System.Reflection.Missing.Value;
             // The list separator goes inside the wildcard count because Word expects the locale's
             // separator there; with "," the pattern matches {{ then 1 to 50 letters, digits,
             // underscores, dots or the ":", "[", "]" and "!" of related records' keys, then }}.
@@ -328,11 +326,10 @@ namespace VALRABEX.B.Office
             object bWildcard = true;
             doWordExecuteFind(range, findText, bWildcard);
         }
-        private void doWordFind1(Microsoft.Office.Interop.Word.Range range)
+        private void doWordFindDollar(Microsoft.Office.Interop.Word.Range range)
         {
             string ls = GetInfo(LOCALE_SLIST);
             System.Threading.Thread.Sleep(50);
-            object objDummy = System.Reflection.Missing.Value;
             string findText = @"\$[a-zA-Z0-9_\.]{1" + ls + @"50}";
             object bWildcard = true;
             doWordExecuteFind(range, findText, bWildcard);
@@ -403,16 +400,16 @@ namespace VALRABEX.B.Office
             foreach (Microsoft.Office.Interop.Word.Section wordSection in aDoc.Sections)
             {
                 if (!cont) break;
-                foreach (Microsoft.Office.Interop.Word.HeaderFooter wordSection2 in wordSection.Headers)
+                foreach (Microsoft.Office.Interop.Word.HeaderFooter headerFooter in wordSection.Headers)
                 {
                     if (!cont) break;
-                    range = wordSection2.Range;
+                    range = headerFooter.Range;
                     cont = doRangeTemplateReplace(tc, ref range, ref contact, strToday, ref userInfo, ref aDoc, ref fCnt);
                 }
-                foreach (Microsoft.Office.Interop.Word.HeaderFooter wordSection2 in wordSection.Footers)
+                foreach (Microsoft.Office.Interop.Word.HeaderFooter headerFooter in wordSection.Footers)
                 {
                     if (!cont) break;
-                    range = wordSection2.Range;
+                    range = headerFooter.Range;
                     cont = doRangeTemplateReplace(tc, ref range, ref contact, strToday, ref userInfo, ref aDoc, ref fCnt);
                 }
             }
@@ -467,7 +464,7 @@ namespace VALRABEX.B.Office
         }
         private bool doRangeTemplateReplace(ToolContext tc, ref Microsoft.Office.Interop.Word.Range range, ref Hashtable contact, string strToday, ref Hashtable userInfo, ref Microsoft.Office.Interop.Word.Document aDoc, ref int fCnt)
         {
-            Microsoft.Office.Interop.Word.Range orange = range.Duplicate;
+            Microsoft.Office.Interop.Word.Range origRange = range.Duplicate;
             doWordFind(range);
             while (range.Find.Found)
             {
@@ -490,12 +487,12 @@ namespace VALRABEX.B.Office
                 range.Text = getReplacementText(key, "{{ " + key + "}}", contact, userInfo, strToday);
                 // Each search starts over from a copy of the original range, because a successful
                 // Find shrinks the range to the match.
-                range = orange.Duplicate;
+                range = origRange.Duplicate;
                 doWordFind(range);
             }
             // The "$" search runs over the range passed in, starting from its saved copy.
-            range = orange.Duplicate;
-            doWordFind1(range);
+            range = origRange.Duplicate;
+            doWordFindDollar(range);
             while (range.Find.Found)
             {
                 if (fCnt >= 5 && LicenseFile.WarnIfMissing(tc, ProductFeature.mailmerge, "Free version makes replace for up to 5 entries"))
@@ -507,19 +504,19 @@ namespace VALRABEX.B.Office
                 string key = range.Text;
                 // The key is the found text without its leading "$"; "$city" gives "city".
                 key = key.Substring(1, key.Length - 1);
-                log.Debug("doWordFind1 found:" + key);
+                log.Debug("doWordFindDollar found:" + key);
                 // When there is no value the text becomes "$ " + key. The space after "$" stops
                 // the pattern from matching the same text again.
                 range.Text = getReplacementText(key, "$ " + key, contact, userInfo, strToday);
-                range = orange.Duplicate;
-                doWordFind1(range);
+                range = origRange.Duplicate;
+                doWordFindDollar(range);
             }
             return true;
         }
         #endregion
         #endregion
 
-        public static string rdoRecepients(Microsoft.Office.Interop.Outlook.MailItem mailItem)
+        public static string rdoRecipients(Microsoft.Office.Interop.Outlook.MailItem mailItem)
         {
             Redemption.SafeMailItem objItem = Redemption.RedemptionLoader.new_SafeMailItem();
             objItem.Item = mailItem;
@@ -687,7 +684,7 @@ namespace VALRABEX.B.Office
                 return "";
             }
         }
-        public static string[] getSenderAndRecepientsEmailAddresses(Microsoft.Office.Interop.Outlook.MailItem oMailItem)
+        public static string[] getSenderAndRecipientsEmailAddresses(Microsoft.Office.Interop.Outlook.MailItem oMailItem)
         {
             ArrayList addrList = new ArrayList();
             try
@@ -799,8 +796,8 @@ namespace VALRABEX.B.Office
         {
             try
             {
-                int PR_ADDRTYPE = unchecked((int)0x3002001E);
-                int PR_SMTP_ADDRESS = unchecked((int)0x39FE001E);
+                int PR_ADDRTYPE = 0x3002001E;
+                int PR_SMTP_ADDRESS = 0x39FE001E;
                 string emailAddress = string.Empty;
                 try
                 {
@@ -850,8 +847,8 @@ namespace VALRABEX.B.Office
         {
             try
             {
-                int PR_ADDRTYPE = unchecked((int)0x3002001E);
-                int PR_SMTP_ADDRESS = unchecked((int)0x39FE001E);
+                int PR_ADDRTYPE = 0x3002001E;
+                int PR_SMTP_ADDRESS = 0x39FE001E;
                 string emailAddress = string.Empty;
                 try
                 {
@@ -900,8 +897,8 @@ namespace VALRABEX.B.Office
 
         public static string getSenderEmail(Microsoft.Office.Interop.Outlook.MailItem mailItem)
         {
-            int PR_SMTP_ADDRESS = unchecked((int)0x39FE001E);
-            int PR_SENDER_ADDRTYPE = unchecked((int)0x0C1E001E);
+            int PR_SMTP_ADDRESS = 0x39FE001E;
+            int PR_SENDER_ADDRTYPE = 0x0C1E001E;
             string senderEmailAddress = "";
             Redemption.SafeMailItem omi = Redemption.RedemptionLoader.new_SafeMailItem();
             omi.Item = mailItem;
@@ -941,8 +938,8 @@ namespace VALRABEX.B.Office
         }
         public static string getSenderEmail(Microsoft.Office.Interop.Outlook.MeetingItem mailItem)
         {
-            int PR_SMTP_ADDRESS = unchecked((int)0x39FE001E);
-            int PR_SENDER_ADDRTYPE = unchecked((int)0x0C1E001E);
+            int PR_SMTP_ADDRESS = 0x39FE001E;
+            int PR_SENDER_ADDRTYPE = 0x0C1E001E;
             string senderEmailAddress = "";
             Redemption.SafeMeetingItem omi = Redemption.RedemptionLoader.new_SafeMeetingItem();
             omi.Item = mailItem;

@@ -88,7 +88,7 @@ namespace VALRABEX.B.Office
 		public static MailItemInfo InitEmailDataItem (ToolContext tc, Object _item, bool sent, bool includeAttachments)
 		{
 			Microsoft.Office.Interop.Outlook.MailItem item = (Microsoft.Office.Interop.Outlook.MailItem)_item;
-            SafeMailItem itemS = (SafeMailItem)RedemptionLoader.new_SafeMailItem();
+            SafeMailItem itemS = RedemptionLoader.new_SafeMailItem();
             itemS.Item = item;
 			
 			String bodyText = item.Body;
@@ -115,20 +115,19 @@ namespace VALRABEX.B.Office
 
 			var EntryID = item.EntryID;
 
-			string sence = "";
-            sence = OfficeSupport.getSenderEmail (item);
+			string senderEmail = OfficeSupport.getSenderEmail (item);
             string senderName = itemS.SenderName;
 
             // for sent items without a sender address use the current user's address
             if (sent) {
                 // Sent items can lack a sender address, so the current user's address is used
                 // instead.
-                if (String.IsNullOrEmpty (sence)) {
-                    sence = OfficeSupport.getCurrentUserEmail();
+                if (String.IsNullOrEmpty (senderEmail)) {
+                    senderEmail = OfficeSupport.getCurrentUserEmail();
                 }
             }
 
-            MailItemInfo mii = new MailItemInfo (item, subject, bodyText, bodyHtml, sence, 
+            MailItemInfo mii = new MailItemInfo (item, subject, bodyText, bodyHtml, senderEmail, 
                 senderName, addrTo, nameTo, addrCC, nameCC, addrBCC, nameBCC);
 
             mii["EntryID"] = item.EntryID;
@@ -136,16 +135,16 @@ namespace VALRABEX.B.Office
             mii["ReceivedOnBehalfOfEntryID"] = item.ReceivedOnBehalfOfEntryID;
 
             mii.MessageDate = msgTime.ToUniversalTime();
-            mii.SenderAndRecepientEmailAddresses.AddRange (OfficeSupport.getSenderAndRecepientsEmailAddresses (item));
+            mii.SenderAndRecepientEmailAddresses.AddRange (OfficeSupport.getSenderAndRecipientsEmailAddresses (item));
    
             if (includeAttachments) {
                 foreach (Microsoft.Office.Interop.Outlook.Attachment a in item.Attachments) {
                     MailAttachmentInfoOutlook att = new MailAttachmentInfoOutlook(item);
-                    att.MailItem = (VALRABEX.Common.Model.MailItemInfo)mii;
+                    att.MailItem = mii;
                     att.Name = a.DisplayName;
                     att.FileName = a.FileName;
                     att.Tag = a;
-                    ((List<MailAttachmentInfo>)mii.Attachments).Add ((MailAttachmentInfo)att);
+                    mii.Attachments.Add (att);
                 }
             }
 
@@ -194,7 +193,7 @@ namespace VALRABEX.B.Office
                 mailProps = new Hashtable ();
                 Type oType = typeof(_MailItem);
                 for (int i = 0; i < oType.GetProperties ().Length; i++) {
-                    string pName = oType.GetProperties () [i].Name.ToString ();
+                    string pName = oType.GetProperties () [i].Name;
                     if (!pName.Equals ("Email1EntryID") && !pName.Equals ("Email2EntryID") && !pName.Equals ("Email3EntryID")) {
                         mailProps [pName] = oType.GetProperties () [i].PropertyType.ToString ();
                     }
