@@ -19,10 +19,10 @@ namespace VALRABEX.AddIn
         private System.Windows.Forms.TabPage 			tabPageArchiveToExisting;
         private System.Windows.Forms.TabPage 			tabPageCreateNew;
         public CrmItemSelector sugarItemSelector;
-        private System.Windows.Forms.Label label3;
-        private System.Windows.Forms.Label label2;
+        private System.Windows.Forms.Label labelAttachmentsOnly;
+        private System.Windows.Forms.Label labelWithAttachments;
         private System.Windows.Forms.Button archiveAttachmentsBtn;
-        private System.Windows.Forms.Label   label1;
+        private System.Windows.Forms.Label   labelChooseItem;
         private System.Windows.Forms.Button cancel;
         private System.Windows.Forms.Button archive;
         private System.Windows.Forms.Panel panelBottom;
@@ -205,10 +205,10 @@ namespace VALRABEX.AddIn
             this.checkBoxWithAttachments = new System.Windows.Forms.CheckBox();
             this.buttonEditBody = new System.Windows.Forms.Button();
             this.sugarItemSelector = new VALRABEX.AddIn.CrmItemSelector();
-            this.label3 = new System.Windows.Forms.Label();
-            this.label2 = new System.Windows.Forms.Label();
+            this.labelAttachmentsOnly = new System.Windows.Forms.Label();
+            this.labelWithAttachments = new System.Windows.Forms.Label();
             this.archiveAttachmentsBtn = new System.Windows.Forms.Button();
-            this.label1 = new System.Windows.Forms.Label();
+            this.labelChooseItem = new System.Windows.Forms.Label();
             this.cancel = new System.Windows.Forms.Button();
             this.archive = new System.Windows.Forms.Button();
             this.panelBottomLine = new System.Windows.Forms.Panel();
@@ -245,10 +245,10 @@ namespace VALRABEX.AddIn
             this.tabPageArchiveToExisting.Controls.Add(this.checkBoxWithAttachments);
             this.tabPageArchiveToExisting.Controls.Add(this.buttonEditBody);
             this.tabPageArchiveToExisting.Controls.Add(this.sugarItemSelector);
-            this.tabPageArchiveToExisting.Controls.Add(this.label3);
-            this.tabPageArchiveToExisting.Controls.Add(this.label2);
+            this.tabPageArchiveToExisting.Controls.Add(this.labelAttachmentsOnly);
+            this.tabPageArchiveToExisting.Controls.Add(this.labelWithAttachments);
             this.tabPageArchiveToExisting.Controls.Add(this.archiveAttachmentsBtn);
-            this.tabPageArchiveToExisting.Controls.Add(this.label1);
+            this.tabPageArchiveToExisting.Controls.Add(this.labelChooseItem);
             this.tabPageArchiveToExisting.Controls.Add(this.cancel);
             this.tabPageArchiveToExisting.Controls.Add(this.archive);
             this.tabPageArchiveToExisting.Controls.Add(this.panelBottomLine);
@@ -319,27 +319,27 @@ namespace VALRABEX.AddIn
             this.sugarItemSelector.TabIndex = 19;
             this.sugarItemSelector.SelectionChanged += new VALRABEX.AddIn.CrmItemSelector.SelectionChangedEvent(this.sugarItemSelector_SelectionChanged);
             // 
-            // label3
+            // labelAttachmentsOnly
             // 
-            this.label3.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left)));
-            this.label3.ImeMode = System.Windows.Forms.ImeMode.NoControl;
-            this.label3.Location = new System.Drawing.Point(8, 550);
-            this.label3.Name = "label3";
-            this.label3.Size = new System.Drawing.Size(328, 27);
-            this.label3.TabIndex = 18;
-            this.label3.Text = "Archive attached files only:";
-            this.label3.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
+            this.labelAttachmentsOnly.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left)));
+            this.labelAttachmentsOnly.ImeMode = System.Windows.Forms.ImeMode.NoControl;
+            this.labelAttachmentsOnly.Location = new System.Drawing.Point(8, 550);
+            this.labelAttachmentsOnly.Name = "labelAttachmentsOnly";
+            this.labelAttachmentsOnly.Size = new System.Drawing.Size(328, 27);
+            this.labelAttachmentsOnly.TabIndex = 18;
+            this.labelAttachmentsOnly.Text = "Archive attached files only:";
+            this.labelAttachmentsOnly.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
             // 
-            // label2
+            // labelWithAttachments
             // 
-            this.label2.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left)));
-            this.label2.ImeMode = System.Windows.Forms.ImeMode.NoControl;
-            this.label2.Location = new System.Drawing.Point(8, 518);
-            this.label2.Name = "label2";
-            this.label2.Size = new System.Drawing.Size(309, 30);
-            this.label2.TabIndex = 17;
-            this.label2.Text = "Archive E-Mail message(s) with attachments:";
-            this.label2.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
+            this.labelWithAttachments.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left)));
+            this.labelWithAttachments.ImeMode = System.Windows.Forms.ImeMode.NoControl;
+            this.labelWithAttachments.Location = new System.Drawing.Point(8, 518);
+            this.labelWithAttachments.Name = "labelWithAttachments";
+            this.labelWithAttachments.Size = new System.Drawing.Size(309, 30);
+            this.labelWithAttachments.TabIndex = 17;
+            this.labelWithAttachments.Text = "Archive E-Mail message(s) with attachments:";
+            this.labelWithAttachments.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
             // 
             // archiveAttachmentsBtn
             // 
@@ -354,16 +354,16 @@ namespace VALRABEX.AddIn
             this.archiveAttachmentsBtn.Text = "Archive attachments...";
             this.archiveAttachmentsBtn.Click += new System.EventHandler(this.archiveAttachmentsBtn_Click);
             // 
-            // label1
+            // labelChooseItem
             // 
-            this.label1.AutoSize = true;
-            this.label1.BackColor = System.Drawing.Color.Transparent;
-            this.label1.ImeMode = System.Windows.Forms.ImeMode.NoControl;
-            this.label1.Location = new System.Drawing.Point(0, 8);
-            this.label1.Name = "label1";
-            this.label1.Size = new System.Drawing.Size(212, 13);
-            this.label1.TabIndex = 15;
-            this.label1.Text = "Choose SugarCRM object to archive E-Mail";
+            this.labelChooseItem.AutoSize = true;
+            this.labelChooseItem.BackColor = System.Drawing.Color.Transparent;
+            this.labelChooseItem.ImeMode = System.Windows.Forms.ImeMode.NoControl;
+            this.labelChooseItem.Location = new System.Drawing.Point(0, 8);
+            this.labelChooseItem.Name = "labelChooseItem";
+            this.labelChooseItem.Size = new System.Drawing.Size(212, 13);
+            this.labelChooseItem.TabIndex = 15;
+            this.labelChooseItem.Text = "Choose SugarCRM object to archive E-Mail";
             // 
             // cancel
             // 
