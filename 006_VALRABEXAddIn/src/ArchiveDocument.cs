@@ -24,9 +24,9 @@ namespace VALRABEX.AddIn
         private string docid;
         private CrmItemSelector sugarItemSelector;
         private System.Windows.Forms.ListView listViewFiles;
-        private System.Windows.Forms.ColumnHeader columnHeader1;
-        private System.Windows.Forms.ColumnHeader columnHeader2;
-        private System.Windows.Forms.ColumnHeader columnHeader3;
+        private System.Windows.Forms.ColumnHeader columnHeaderNoteName;
+        private System.Windows.Forms.ColumnHeader columnHeaderFile;
+        private System.Windows.Forms.ColumnHeader columnHeaderSize;
         private System.Windows.Forms.Label labelNoteName;
         System.IO.FileInfo[] files;
         public ToolContext ToolContext { get { return AddInUtils.AddInImpl.ToolContext; } }
@@ -125,9 +125,9 @@ namespace VALRABEX.AddIn
             this.labelNoteName = new System.Windows.Forms.Label();
             this.sugarItemSelector = new VALRABEX.AddIn.CrmItemSelector();
             this.listViewFiles = new System.Windows.Forms.ListView();
-            this.columnHeader1 = new System.Windows.Forms.ColumnHeader();
-            this.columnHeader2 = new System.Windows.Forms.ColumnHeader();
-            this.columnHeader3 = new System.Windows.Forms.ColumnHeader();
+            this.columnHeaderNoteName = new System.Windows.Forms.ColumnHeader();
+            this.columnHeaderFile = new System.Windows.Forms.ColumnHeader();
+            this.columnHeaderSize = new System.Windows.Forms.ColumnHeader();
             this.SuspendLayout();
             // 
             // imageListProject
@@ -185,9 +185,9 @@ namespace VALRABEX.AddIn
             // 
             this.listViewFiles.CheckBoxes = true;
             this.listViewFiles.Columns.AddRange(new System.Windows.Forms.ColumnHeader[] {
-            this.columnHeader1,
-            this.columnHeader2,
-            this.columnHeader3});
+            this.columnHeaderNoteName,
+            this.columnHeaderFile,
+            this.columnHeaderSize});
             this.listViewFiles.Cursor = System.Windows.Forms.Cursors.Cross;
             this.listViewFiles.FullRowSelect = true;
             this.listViewFiles.GridLines = true;
@@ -202,19 +202,19 @@ namespace VALRABEX.AddIn
             this.listViewFiles.View = System.Windows.Forms.View.Details;
             this.listViewFiles.Click += new System.EventHandler(this.listViewFiles_Click);
             // 
-            // columnHeader1
+            // columnHeaderNoteName
             // 
-            this.columnHeader1.Text = "Note Name";
-            this.columnHeader1.Width = 205;
+            this.columnHeaderNoteName.Text = "Note Name";
+            this.columnHeaderNoteName.Width = 205;
             // 
-            // columnHeader2
+            // columnHeaderFile
             // 
-            this.columnHeader2.Text = "File";
-            this.columnHeader2.Width = 205;
+            this.columnHeaderFile.Text = "File";
+            this.columnHeaderFile.Width = 205;
             // 
-            // columnHeader3
+            // columnHeaderSize
             // 
-            this.columnHeader3.Text = "Size";
+            this.columnHeaderSize.Text = "Size";
             // 
             // ArchiveDocument
             // 
