@@ -534,12 +534,12 @@ namespace VALRABEX.AddIn
 
 
         /// <summary>
-        /// With secondAttempt true, one retry is still allowed after a failure. The retry passes
+        /// With allowRetry true, one retry is still allowed after a failure. The retry passes
         /// false, so there are at most two passes.
         /// </summary>
-        private void AddAutoContacts(bool secondAttempt)
+        private void AddAutoContacts(bool allowRetry)
         {
-            log.Debug("AddingAuto contacts: " + secondAttempt);
+            log.Debug("AddingAuto contacts: " + allowRetry);
             try
             {
                 // Clearing first means a retry after a partial failure does not add the same
@@ -563,7 +563,7 @@ namespace VALRABEX.AddIn
             {
                 log.Error("Error trying to add auto contacts: ", e);
                 //retry
-                if (secondAttempt && !_autoContactsStop)
+                if (allowRetry && !_autoContactsStop)
                 {
                     // The retry waits 3 seconds on the worker thread, not the UI thread. It is
                     // skipped once Dispose has set the stop flag.
@@ -571,7 +571,7 @@ namespace VALRABEX.AddIn
                     AddAutoContacts(false);
                 }
             }
-            log.Debug("Done adding auto contacts: " + secondAttempt);
+            log.Debug("Done adding auto contacts: " + allowRetry);
         }
 
         //----------------------------------------------------------------------------
