@@ -511,7 +511,7 @@ namespace VALRABEX.AddIn
             CrmItemSelector.SendMessage(this.treeViewSearch.Handle, WM_SETREDRAW, 0, 0);
 
 
-            int foundAnything = 0;
+            int foundCount = 0;
             string foundModule = ((Common.Model.CrmSearchInfo)parent.Tag).module;
             
             string module_localized = ((Common.Model.CrmSearchInfo)parent.Tag).module_localized;
@@ -525,12 +525,12 @@ namespace VALRABEX.AddIn
                     tn.Tag = sii;
                     tn.Checked = IsItemSelected(sii);
                     parent.Nodes.Add(tn);
-                    foundAnything++;
+                    foundCount++;
                 }
             }
-            if (foundAnything > 0)
+            if (foundCount > 0)
             {
-                parent.Text = module_localized + " (" + foundAnything + ")";
+                parent.Text = module_localized + " (" + foundCount + ")";
                 parent.Expand();
             }
             else
@@ -1034,7 +1034,7 @@ namespace VALRABEX.AddIn
                 if (IsItemSelected(sii) == false)
                     return;
 
-                ListViewItem i2 = null;
+                ListViewItem itemToRemove = null;
                 for (int i = 0; i < listViewSelected.Items.Count; i++)
                 {
                     ListViewItem lvi = listViewSelected.Items[i];
@@ -1056,15 +1056,15 @@ namespace VALRABEX.AddIn
                         }
 
                         log.Debug("Removing item:" + lvi);
-                        i2 = lvi;
+                        itemToRemove = lvi;
                         break;
                     }
                 }
                 // When unticking the node re-entered this method, the entry is gone and that call
                 // has already notified.
-                if (i2 != null && i2.ListView != null)
+                if (itemToRemove != null && itemToRemove.ListView != null)
                 {
-                    i2.Remove();
+                    itemToRemove.Remove();
 
                     log.Debug("Removed");
                     OnSelectionChanged(true);
@@ -1103,13 +1103,13 @@ namespace VALRABEX.AddIn
             }
 
             // Add list element
-            ListViewItem ii = new ListViewItem(sii.name, sii.GetItemTypeInd(AddInUtils.AddInImpl.ToolContext));
-            ii.Tag = sii;
-            ii.Checked = true;
+            ListViewItem newItem = new ListViewItem(sii.name, sii.GetItemTypeInd(AddInUtils.AddInImpl.ToolContext));
+            newItem.Tag = sii;
+            newItem.Checked = true;
             // The list entry is added before the tree node is ticked. Ticking raises AfterCheck,
             // which calls SelectItem again, and that nested call then finds the item already
             // selected and returns.
-            listViewSelected.Items.Add(ii);
+            listViewSelected.Items.Add(newItem);
 
             // Select proper node on tree view
             TreeNode tn = FindTreeNode(sii);
