@@ -626,9 +626,8 @@ namespace VALRABEX.AddIn
         {
             if (sii != null)
             {
-                string sas = sii.name;
                 // The second argument keeps the text on the clipboard after the application exits.
-                System.Windows.Forms.Clipboard.SetDataObject(sas, true); // copy content
+                System.Windows.Forms.Clipboard.SetDataObject(sii.name, true); // copy content
             }
         }
 
