@@ -382,7 +382,7 @@ namespace VALRABEX.AddIn
 		{
 			if(listView.SelectedItems.Count>0)
 			{
-				return ((ListViewItem)(listView.SelectedItems[0])).Tag as Hashtable;
+				return listView.SelectedItems[0].Tag as Hashtable;
 			}
 			return null;
 		}
