@@ -58,34 +58,34 @@ namespace VALRABEX.AddIn.Sugar.Office.Sync {
 			{
 				return ((int)ToolContext.CrmOptions.E(
 					typeof(SugarSettings.SynchContactsAccounts), "synchContactsAccountsMode")
-					== 1) ||
+					== (int)SugarSettings.SynchContactsAccounts.FindAccount) ||
 					((int)ToolContext.CrmOptions.E(
 					typeof(SugarSettings.SynchContactsAccounts), "synchContactsAccountsMode")
-					 == 2);
+					 == (int)SugarSettings.SynchContactsAccounts.FindOrCreateAccount);
 			}
 			else if (name == "createAccount")
 			{
 				return ((int)ToolContext.CrmOptions.E(
 					typeof(SugarSettings.SynchContactsAccounts), "synchContactsAccountsMode")
-					== 2); /*Create*/
+					== (int)SugarSettings.SynchContactsAccounts.FindOrCreateAccount);
 			}
 			else if (name == "createContact4Appointment")
 			{
 				return ((int)ToolContext.CrmOptions.E(
 					typeof(SugarSettings.SynchAttendeesO2SEnum), "synchAttendeesO2SMode")
-					== 2); /*Create*/
+					== (int)SugarSettings.SynchAttendeesO2SEnum.FindOrCreateContacts);
 			}
 			else if (name == "syncAttendees_o2s")
 			{
 				return ((int)ToolContext.CrmOptions.E(
-					typeof(SugarSettings.SynchAttendeesO2SEnum), "synchAttendeesO2SMode") == 1 ||
+					typeof(SugarSettings.SynchAttendeesO2SEnum), "synchAttendeesO2SMode") == (int)SugarSettings.SynchAttendeesO2SEnum.FindInContactsAndLeads ||
 					(int)ToolContext.CrmOptions.E(
-					typeof(SugarSettings.SynchAttendeesO2SEnum), "synchAttendeesO2SMode") == 2); /*Search or Search & Create*/
+					typeof(SugarSettings.SynchAttendeesO2SEnum), "synchAttendeesO2SMode") == (int)SugarSettings.SynchAttendeesO2SEnum.FindOrCreateContacts);
 			}
 			else if (name == "syncAttendees_s2o")
 			{
 				return ((int)ToolContext.CrmOptions.E(
-					typeof(SugarSettings.SynchAttendeesS2OEnum), "synchAttendeesS2OMode") == 1); /*Search*/
+					typeof(SugarSettings.SynchAttendeesS2OEnum), "synchAttendeesS2OMode") == (int)SugarSettings.SynchAttendeesS2OEnum.Sync);
 			}
 			else
 				return ToolContext.CrmOptions.ContainsKey(name) || ToolContext.MailOptions.ContainsKey(name);
