@@ -1074,7 +1074,7 @@ namespace VALRABEX.AddIn.Sugar.Office.Sync
 				else if (itemType == ItemTypes.Meeting || itemType==ItemTypes.Call)
 					conType = typeof(Microsoft.Office.Interop.Outlook._AppointmentItem);
 				for (int i=0; i < conType.GetProperties().Length; i++ ) {
-					string prop=conType.GetProperties()[i].Name.ToString();
+					string prop=conType.GetProperties()[i].Name;
 					if(prop.Equals("Email1EntryID")|| 
 					   prop.Equals("Email2EntryID")||
 					   prop.Equals("Email3EntryID"))

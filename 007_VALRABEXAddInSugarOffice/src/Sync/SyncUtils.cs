@@ -117,8 +117,6 @@ namespace VALRABEX.AddIn.Sugar.Office.Sync {
 				BiLetters["\u0449"] = "sch";
 				BiLetters["\u044E"] = "ju";
 				BiLetters["\u044F"] = "ja";
-				BiLetters["\u044E"].ToString();
-				BiLetters["\u0436"].ToString();
 			}
 
 
@@ -126,11 +124,11 @@ namespace VALRABEX.AddIn.Sugar.Office.Sync {
 			// folding, so word breaks survive the final filter.
 			str = Regex.Replace(str.ToString(), @"[_\s\.,?!\[\](){}]+", "_");
 
-			str = Regex.Replace(str.ToString(), @"-{2,}", "--");
+			str = Regex.Replace(str, @"-{2,}", "--");
 
 			// An underscore-hyphen-underscore run such as "_-_" becomes "--", so a spaced dash
 			// stays a dash.
-			str = Regex.Replace(str.ToString(), @"_-+_", "--");
+			str = Regex.Replace(str, @"_-+_", "--");
 
 			str = str.ToLower();
 
@@ -146,7 +144,7 @@ namespace VALRABEX.AddIn.Sugar.Office.Sync {
 			{
 				// Single letters go first. The two-letter table runs later on what is left, so its
 				// Latin output is never mapped again.
-				idx = letters.IndexOf((char)str[i]);
+				idx = letters.IndexOf(str[i]);
 				if (idx > -1)
 					outStr += latinLetters[idx];
 				else
@@ -159,11 +157,11 @@ namespace VALRABEX.AddIn.Sugar.Office.Sync {
 			{
 				// Letters with a multi-letter Latin form ("zh", "sch", "ju" and so on). The table
 				// is filled once and then shared by every call.
-				object o = BiLetters["" + (char)c];
+				object o = BiLetters["" + c];
 				if (o != null)
 					outStr += (string)o;
 				else
-					outStr += (char)c;
+					outStr += c;
 			}
 
 			str = outStr;
@@ -298,7 +296,7 @@ namespace VALRABEX.AddIn.Sugar.Office.Sync {
 			// Replace numeric character references
 			MatchEvaluator matchEval = new MatchEvaluator((Match match) =>
 			{
-				string numericValue = match.Value.ToString().Replace("&#", "").Replace(";", "");
+				string numericValue = match.Value.Replace("&#", "").Replace(";", "");
 				int intValue;
 				if (int.TryParse(numericValue, out intValue))
 				{
