@@ -219,9 +219,7 @@ namespace VALRABEX.AddIn.Sugar.Office
 			if (item == null)
 				return null;
 
-			MailItemInfo info = OfficeWrapper.InitEmailDataItem(ToolContext, (object)item, sent, includeAttachments);
-
-			return info;
+			return OfficeWrapper.InitEmailDataItem(ToolContext, item, sent, includeAttachments);
 		}
 
 		/// <summary>

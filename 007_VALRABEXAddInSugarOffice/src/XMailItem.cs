@@ -183,7 +183,6 @@ namespace VALRABEX.AddIn.Sugar.Office
                 if (!HasRibbon)
                 {
                     //Remove trap
-                    object missing = Missing.Value;
                     System.Runtime.InteropServices.Marshal.ReleaseComObject(myButton);
                     System.Runtime.InteropServices.Marshal.ReleaseComObject(myCommandBar);
                 }

@@ -106,10 +106,8 @@ namespace VALRABEX.AddIn.Sugar.Office.Sync
 
                 if (fromItem != null)
                 {
-                    DateTime old_modif;
-                    old_modif = new DateTime();
-                    DateTime new_modif;
-                    new_modif = new DateTime();
+                    DateTime old_modif = new DateTime();
+                    DateTime new_modif = new DateTime();
                     string toItemIdTmp = l_SQLiteAdapter.FindPair(fromItem.Id, ref old_modif, ref new_modif);
 
                     DataItem toItem = null;
