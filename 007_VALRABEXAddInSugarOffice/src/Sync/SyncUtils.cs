@@ -39,11 +39,11 @@ namespace VALRABEX.AddIn.Sugar.Office.Sync {
 		/// </summary>
 		public static string Synchronize(string moduleName, string id)
 		{
-			string temp;
-			bool b = Synchronizer.currentSynchronizer.Synch(moduleName, id, out temp);
+			string toId;
+			bool synced = Synchronizer.currentSynchronizer.Synch(moduleName, id, out toId);
 			
-			if (b)
-				return temp;
+			if (synced)
+				return toId;
 			else
 				return null;
 		}
@@ -183,8 +183,8 @@ namespace VALRABEX.AddIn.Sugar.Office.Sync {
 		/// </summary>
 		public static string Tran(string str)
 		{
-			string str2 = tran(str);
-			return str2.Substring(0, 1).ToUpper() + str2.Substring(1);
+			string transliterated = tran(str);
+			return transliterated.Substring(0, 1).ToUpper() + transliterated.Substring(1);
 		}
 
 		///<summary>For rendering Content fields' value
@@ -373,9 +373,9 @@ namespace VALRABEX.AddIn.Sugar.Office.Sync {
 			{
 				if (create)
 				{
-					DataItem nid = CreateNewItem(adpt, moduleName, vals);
-					if (nid != null)
-						return nid.Id;
+					DataItem newItem = CreateNewItem(adpt, moduleName, vals);
+					if (newItem != null)
+						return newItem.Id;
 				}
 			}
 			return "";
