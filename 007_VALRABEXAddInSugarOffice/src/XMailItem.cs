@@ -335,7 +335,7 @@ namespace VALRABEX.AddIn.Sugar.Office
             log.Debug("itemType.Length:" + itemType.Length);
             log.Debug("itemName.Length:" + itemName.Length);
 
-            List<CrmItemInfo> v = new List<CrmItemInfo>();
+            List<CrmItemInfo> items = new List<CrmItemInfo>();
             for (int i = 0; i < itemId.Length; i++)
             {
                 if (itemId[i] != null && itemId[i].Length > 0)
@@ -348,7 +348,7 @@ namespace VALRABEX.AddIn.Sugar.Office
                         continue;
                     log.Debug("Creating type:"+itemTypeCurrent+" name:"+itemNameCurrent+" id:"+itemId[i]);
                     CrmItemInfo ici = new CrmItemInfo(itemId[i], itemNameCurrent, itemTypeCurrent);
-                    v.Add(ici);
+                    items.Add(ici);
                     log.Debug("DoAssignProject: pre-archiving for an item:" + ici);
                 }
             }
@@ -358,7 +358,7 @@ namespace VALRABEX.AddIn.Sugar.Office
             mil.Add(OfficeWrapper.InitEmailDataItem(ToolContext, mail, true, string.IsNullOrEmpty(sugarIgnoreAttachments)));
             ArchiveEmail ae = new ArchiveEmail(mil, sugarIgnoreAttachments??"");
 
-            ae.sugarItemSelector.SelectItems(v.ToArray());
+            ae.sugarItemSelector.SelectItems(items.ToArray());
 
             if (ae.ShowDialog() == DialogResult.OK)
             {
