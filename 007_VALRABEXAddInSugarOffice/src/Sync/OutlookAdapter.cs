@@ -1177,16 +1177,16 @@ namespace VALRABEX.AddIn.Sugar.Office.Sync
 						sOItem.Item  = oItem as Microsoft.Office.Interop.Outlook.TaskItem;
 						data=sOItem.Body;
 					}else if(type.Equals("System.DateTime")) {
-							object dateTimeExpire = objType.InvokeMember(
+							object dateValue = objType.InvokeMember(
 								name,BindingFlags.GetProperty, null,
 								oItem,null);
 							if(itemType==ItemTypes.Lead && name.Equals("Birthday"))
-								data = Convert.ToDateTime(dateTimeExpire+"").ToString(culture);
+								data = Convert.ToDateTime(dateValue+"").ToString(culture);
 							else
-								data = Convert.ToDateTime(dateTimeExpire+"").ToString(culture);
-							if(System.Runtime.InteropServices.Marshal.IsComObject(dateTimeExpire)){
-								System.Runtime.InteropServices.Marshal.ReleaseComObject(dateTimeExpire);
-								dateTimeExpire=null;
+								data = Convert.ToDateTime(dateValue+"").ToString(culture);
+							if(System.Runtime.InteropServices.Marshal.IsComObject(dateValue)){
+								System.Runtime.InteropServices.Marshal.ReleaseComObject(dateValue);
+								dateValue=null;
 							}
 					} else {
 							data=oItem.GetType().InvokeMember(name,BindingFlags.GetProperty, null,oItem,null)+"";
