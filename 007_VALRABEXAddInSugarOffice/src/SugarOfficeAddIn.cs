@@ -352,14 +352,14 @@ namespace VALRABEX.AddIn.Sugar.Office
 			Sync.Synchronizer svr = new VALRABEX.AddIn.Sugar.Office.Sync.Synchronizer(RepositoryInfo.Get("Outlook"), oa, RepositoryInfo.Get("Sugar"), sa);
 			svr._OnStatus += new Sync.Synchronizer.StatusEvent(StatusCollector);
 
-			string id1;
-			svr.Synch(mname, id, out id1);
+			string sugarId;
+			svr.Synch(mname, id, out sugarId);
 
-			log.Debug("Item synchronized: " + id + " to: " + id1);
+			log.Debug("Item synchronized: " + id + " to: " + sugarId);
 
 			oa.Finish();
 
-			return id1;
+			return sugarId;
 		}
 
 		public static void DoArchive(TaskItem[] tasks)
