@@ -39,11 +39,11 @@ namespace VALRABEX.AddIn.Sugar.Office.Sync {
 		/// </summary>
 		public static string Synchronize(string moduleName, string id)
 		{
-			string temp;
-			bool b = Synchronizer.currentSynchronizer.Synch(moduleName, id, out temp);
+			string toId;
+			bool synced = Synchronizer.currentSynchronizer.Synch(moduleName, id, out toId);
 			
-			if (b)
-				return temp;
+			if (synced)
+				return toId;
 			else
 				return null;
 		}
@@ -58,34 +58,34 @@ namespace VALRABEX.AddIn.Sugar.Office.Sync {
 			{
 				return ((int)ToolContext.CrmOptions.E(
 					typeof(SugarSettings.SynchContactsAccounts), "synchContactsAccountsMode")
-					== 1) ||
+					== (int)SugarSettings.SynchContactsAccounts.FindAccount) ||
 					((int)ToolContext.CrmOptions.E(
 					typeof(SugarSettings.SynchContactsAccounts), "synchContactsAccountsMode")
-					 == 2);
+					 == (int)SugarSettings.SynchContactsAccounts.FindOrCreateAccount);
 			}
 			else if (name == "createAccount")
 			{
 				return ((int)ToolContext.CrmOptions.E(
 					typeof(SugarSettings.SynchContactsAccounts), "synchContactsAccountsMode")
-					== 2); /*Create*/
+					== (int)SugarSettings.SynchContactsAccounts.FindOrCreateAccount);
 			}
 			else if (name == "createContact4Appointment")
 			{
 				return ((int)ToolContext.CrmOptions.E(
 					typeof(SugarSettings.SynchAttendeesO2SEnum), "synchAttendeesO2SMode")
-					== 2); /*Create*/
+					== (int)SugarSettings.SynchAttendeesO2SEnum.FindOrCreateContacts);
 			}
 			else if (name == "syncAttendees_o2s")
 			{
 				return ((int)ToolContext.CrmOptions.E(
-					typeof(SugarSettings.SynchAttendeesO2SEnum), "synchAttendeesO2SMode") == 1 ||
+					typeof(SugarSettings.SynchAttendeesO2SEnum), "synchAttendeesO2SMode") == (int)SugarSettings.SynchAttendeesO2SEnum.FindInContactsAndLeads ||
 					(int)ToolContext.CrmOptions.E(
-					typeof(SugarSettings.SynchAttendeesO2SEnum), "synchAttendeesO2SMode") == 2); /*Search or Search & Create*/
+					typeof(SugarSettings.SynchAttendeesO2SEnum), "synchAttendeesO2SMode") == (int)SugarSettings.SynchAttendeesO2SEnum.FindOrCreateContacts);
 			}
 			else if (name == "syncAttendees_s2o")
 			{
 				return ((int)ToolContext.CrmOptions.E(
-					typeof(SugarSettings.SynchAttendeesS2OEnum), "synchAttendeesS2OMode") == 1); /*Search*/
+					typeof(SugarSettings.SynchAttendeesS2OEnum), "synchAttendeesS2OMode") == (int)SugarSettings.SynchAttendeesS2OEnum.Sync);
 			}
 			else
 				return ToolContext.CrmOptions.ContainsKey(name) || ToolContext.MailOptions.ContainsKey(name);
@@ -117,8 +117,6 @@ namespace VALRABEX.AddIn.Sugar.Office.Sync {
 				BiLetters["\u0449"] = "sch";
 				BiLetters["\u044E"] = "ju";
 				BiLetters["\u044F"] = "ja";
-				BiLetters["\u044E"].ToString();
-				BiLetters["\u0436"].ToString();
 			}
 
 
@@ -126,11 +124,11 @@ namespace VALRABEX.AddIn.Sugar.Office.Sync {
 			// folding, so word breaks survive the final filter.
 			str = Regex.Replace(str.ToString(), @"[_\s\.,?!\[\](){}]+", "_");
 
-			str = Regex.Replace(str.ToString(), @"-{2,}", "--");
+			str = Regex.Replace(str, @"-{2,}", "--");
 
 			// An underscore-hyphen-underscore run such as "_-_" becomes "--", so a spaced dash
 			// stays a dash.
-			str = Regex.Replace(str.ToString(), @"_-+_", "--");
+			str = Regex.Replace(str, @"_-+_", "--");
 
 			str = str.ToLower();
 
@@ -146,7 +144,7 @@ namespace VALRABEX.AddIn.Sugar.Office.Sync {
 			{
 				// Single letters go first. The two-letter table runs later on what is left, so its
 				// Latin output is never mapped again.
-				idx = letters.IndexOf((char)str[i]);
+				idx = letters.IndexOf(str[i]);
 				if (idx > -1)
 					outStr += latinLetters[idx];
 				else
@@ -159,11 +157,11 @@ namespace VALRABEX.AddIn.Sugar.Office.Sync {
 			{
 				// Letters with a multi-letter Latin form ("zh", "sch", "ju" and so on). The table
 				// is filled once and then shared by every call.
-				object o = BiLetters["" + (char)c];
+				object o = BiLetters["" + c];
 				if (o != null)
 					outStr += (string)o;
 				else
-					outStr += (char)c;
+					outStr += c;
 			}
 
 			str = outStr;
@@ -185,8 +183,8 @@ namespace VALRABEX.AddIn.Sugar.Office.Sync {
 		/// </summary>
 		public static string Tran(string str)
 		{
-			string str2 = tran(str);
-			return str2.Substring(0, 1).ToUpper() + str2.Substring(1);
+			string transliterated = tran(str);
+			return transliterated.Substring(0, 1).ToUpper() + transliterated.Substring(1);
 		}
 
 		///<summary>For rendering Content fields' value
@@ -298,7 +296,7 @@ namespace VALRABEX.AddIn.Sugar.Office.Sync {
 			// Replace numeric character references
 			MatchEvaluator matchEval = new MatchEvaluator((Match match) =>
 			{
-				string numericValue = match.Value.ToString().Replace("&#", "").Replace(";", "");
+				string numericValue = match.Value.Replace("&#", "").Replace(";", "");
 				int intValue;
 				if (int.TryParse(numericValue, out intValue))
 				{
@@ -375,9 +373,9 @@ namespace VALRABEX.AddIn.Sugar.Office.Sync {
 			{
 				if (create)
 				{
-					DataItem nid = CreateNewItem(adpt, moduleName, vals);
-					if (nid != null)
-						return nid.Id;
+					DataItem newItem = CreateNewItem(adpt, moduleName, vals);
+					if (newItem != null)
+						return newItem.Id;
 				}
 			}
 			return "";
