@@ -69,7 +69,7 @@ namespace SugarArchiveFile
                 }
                 log.Debug("Archiving...");
                 // The files are moved rather than copied because moveFile is always true here.
-                ArchiveDocument.DoArchive(fi, (CrmItemInfo)null, null, null, true, moveFile);
+                ArchiveDocument.DoArchive(fi, null, null, null, true, moveFile);
             }
         }
     }
