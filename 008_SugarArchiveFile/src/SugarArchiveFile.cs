@@ -4,7 +4,6 @@ using System.Reflection;
 using System.Windows.Forms;
 using VALRABEX.Common;
 using VALRABEX.Common.License;
-using VALRABEX.Common.Model;
 using VALRABEX.AddIn;
 using static VALRABEX.AddIn.AddInUtils;
 using VALRABEX.AddIn.Sugar.Office;
